@@ -157,6 +157,7 @@ namespace SmartMISWebApiService.Controllers
                                 object[] objParams = new object[] {
                                     Convert.ToInt32(LeaveEntryId),
                                     Convert.ToInt32(obj.UserId),
+                                    "RA1",
                                     null,
                                     null
                                     };

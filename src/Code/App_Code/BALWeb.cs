@@ -11,7 +11,7 @@ using System.Drawing;
 
 namespace SmartMISWebApiService.App_Code
 {
-    public class BALWeb
+    public partial class BALWeb
     {
         private string ErrorNo;
         private string ErrorDesc;
@@ -159,7 +159,7 @@ namespace SmartMISWebApiService.App_Code
             dtData = db.ExecuteDataSet(dbCmd).Tables[0];
             return dtData;
         }
-        public DataTable fnGetDataTable(string sProcName, object[] paramvalues)
+        public DataTable fnGetDataTable(string sProcName, params object[] paramvalues)
         {
             DataTable dtData = new DataTable();
             Database db = DatabaseFactory.CreateDatabase();
@@ -172,8 +172,7 @@ namespace SmartMISWebApiService.App_Code
         {
             var validateEmail = new RegularExpressionValidator();
             validateEmail.ValidationExpression = @"^([\w\d\-\.]+)@{1}(([\w\d\-]{1,67})|([\w\d\-]+\.[\w\d\-]{1,67}))\.(([a-zA-Z\d]{2,4})(\.[a-zA-Z\d]{2})?)$";
-            validateEmail.Validate();
-            if (validateEmail.IsValid != true)
+            if (!System.Text.RegularExpressions.Regex.IsMatch(email, validateEmail.ValidationExpression))
             {
                 return "Invalid Email-ID";
             }

@@ -10,18 +10,14 @@ using Newtonsoft.Json;
 using System.IO;
 using System.Web;
 using System.Configuration;
-using System.Web.Helpers;
+using SmartMISWebApiService.Models;
+using jsonobjects = SmartMISDAL.jsonobjects;
 using HtmlAgilityPack;
 
 namespace SmartMISWebApiService.Controllers
 {
     public partial class UserManagementController : ApiController
     {
-        private static string EscapeSqlLiteral(object value)
-        {
-            return Convert.ToString(value).Replace("'", "''");
-        }
-
         public string GetMenuString(string sLoginId)
         {
             string strReturn = "";

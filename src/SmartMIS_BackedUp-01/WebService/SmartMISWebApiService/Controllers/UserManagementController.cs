@@ -9,14 +9,12 @@ using System.IO;
 using System.Net.Mail;
 
 using Microsoft.Practices.EnterpriseLibrary.Data;
-using SmartMIS.DAL;
 using Newtonsoft.Json;
 using SmartMISWebApiService.App_Code;
 using System.Data.SqlClient;
 using SmartMISDAL;
 using System.Globalization;
 
-using TextFormatter.Helpers;
 using SmartMISDAL.jsonobjects;
 
 using System.Web.Mail;
