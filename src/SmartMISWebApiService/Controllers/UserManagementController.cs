@@ -22,11 +22,37 @@ using Newtonsoft.Json.Linq;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using System.Data.SqlClient;
 using System.Web.Script.Serialization;
+using SmartMISWebApiService.App_Code;
 
 namespace SmartMISWebApiService.Controllers
 {
     public partial class UserManagementController : ApiController
     {
+        private static readonly ILog log = LogManager.GetLogger(typeof(UserManagementController));
+        private readonly BALWeb DAL = new BALWeb();
+
+        [HttpPost]
+        [Route("api/Login")]
+        public string Login(UserManagement um)
+        {
+            try
+            {
+                string sql = "Select UM.LoginId,UM.UserId,UM.UserType,ISNULL(E.Name,'USERTYPE') AS EmpName from UserManagement UM " +
+                    "left join Employee E on E.EmpCode=UM.LoginId where UM.LoginId='" + EscapeSqlLiteral(um.LoginId) + "' " +
+                    "and UM.PWord='" + EscapeSqlLiteral(DAL.EncryptPassword(um.PWord)) + "'";
+                DataTable dtData = DAL.fnGetDataTable(sql);
+                if (dtData.Rows.Count == 0)
+                {
+                    return JsonConvert.SerializeObject("Error: Invalid Login Id or Password");
+                }
+                return JsonConvert.SerializeObject(SetSessions(dtData, new Dynamic.ExpandoObject()));
+            }
+            catch (Exception ex)
+            {
+                log.Error("Error: " + ex.Message);
+                return JsonConvert.SerializeObject("Some Error has occured");
+            }
+        }
 
         private object SetSessions(DataTable dtData, dynamic empdata)
         {
