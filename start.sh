@@ -26,6 +26,16 @@ if [ ! -f "$SITE/App_Data/mail-tls.key" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=$MAIL_HOST" \
     -keyout "$SITE/App_Data/mail-tls.key" -out "$SITE/App_Data/mail-tls.crt" 2> /dev/null
 fi
+# Mono's SMTP client (BALWeb.AutoEMail1 sends over STARTTLS) signs with SHA-1, which OpenSSL 3 refuses by default.
+cat > "$SITE/App_Data/mail-openssl.cnf" <<CONF
+openssl_conf = default_conf
+[default_conf]
+ssl_conf = ssl_sect
+[ssl_sect]
+system_default = system_default_sect
+[system_default_sect]
+CipherString = DEFAULT:@SECLEVEL=0
+CONF
 cat > "$SITE/App_Data/nginx.conf" <<CONF
 daemon off;
 pid $SITE/App_Data/nginx.pid;
@@ -49,7 +59,7 @@ CONF
 pids=()
 trap 'kill "${pids[@]}" 2> /dev/null; wait' EXIT
 trap 'exit 0' INT TERM
-/usr/bin/python3 -m aiosmtpd -n -l "$MAIL_HOST:25" --tlscert "$SITE/App_Data/mail-tls.crt" --tlskey "$SITE/App_Data/mail-tls.key" \
+OPENSSL_CONF="$SITE/App_Data/mail-openssl.cnf" /usr/bin/python3 -m aiosmtpd -n -l "$MAIL_HOST:25" --tlscert "$SITE/App_Data/mail-tls.crt" --tlskey "$SITE/App_Data/mail-tls.key" \
   --no-requiretls -c aiosmtpd.handlers.Mailbox "$MAIL_DIR" & pids+=($!)
 fastcgi-mono-server4 --applications=/:"$SITE" --socket=tcp:127.0.0.1:$((PORT + 1)) > "$SITE/App_Data/fastcgi.log" 2>&1 & pids+=($!)
 nginx -c "$SITE/App_Data/nginx.conf" & pids+=($!)

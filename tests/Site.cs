@@ -132,7 +132,7 @@ INSERT INTO SMTPSettings VALUES ('" + MailHost + "', 'smartmis@example.com', 'sm
         // BALWeb's public call from the tests' page, inside a request.
         public HttpResponseMessage Page(string call, object[] args, string sig = null, object session = null)
         {
-            var form = new Dictionary<string, string> { { "call", call }, { "args", JsonConvert.SerializeObject(args) } };
+            var form = new Dictionary<string, string> { { "call", call }, { "args", Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(args))) } };
             if (sig != null) form["sig"] = sig;
             if (session != null) form["session"] = JsonConvert.SerializeObject(session);
             return http.PostAsync("BalWeb.aspx", new FormUrlEncodedContent(form)).Result;
