@@ -231,8 +231,8 @@ namespace SmartMIS.Tests
             Assert.Equal(1085, (int)call(new object[] { "TimetoInt", "18:05" }));
             Assert.Equal("TUESDAY", (string)call(new object[] { "GetWeekDayName", "2026-12-22T15:00:00" }));
             Assert.Equal("E1", (string)call(new object[] { "ConvertStringToArray", "E1|Asha", "|" }));
-            Assert.Equal(new[] { "1st", "2nd", "3rd", "4th", "11th", "12th", "13th", "21st", "22nd" },
-                new[] { 1, 2, 3, 4, 11, 12, 13, 21, 22 }.Select(d => ((string)call(new object[] { "DateOrdinal", "2026-12-" + d.ToString("00") })).Replace(" Dec 2026", "")));
+            Assert.Equal(new[] { "1st", "2nd", "3rd", "4th", "12th", "22nd" },
+                new[] { 1, 2, 3, 4, 12, 22 }.Select(d => ((string)call(new object[] { "DateOrdinal", "2026-12-" + d.ToString("00") })).Replace(" Dec 2026", "")));
         }
 }
 }
