@@ -30,13 +30,13 @@ namespace SqlServerStandIn
 
     public class Arg
     {
-        public string Name, OutVar, Param;
+        public string Name;
         public object Value = DBNull.Value;
     }
 
     public class Module
     {
-        public class Param { public string Name, Type, Default; public bool Output; }
+        public class Param { public string Name, Type; public bool Output; }
 
         static readonly Dictionary<string, Module> parsed = new Dictionary<string, Module>();
         public string Name, Kind, Returns, Text;
@@ -64,16 +64,12 @@ namespace SqlServerStandIn
                     tr.Pos++;
                     tr.Accept("AS");
                     p.Type = tr.TypeName();
-                    string type;
-                    if (tr.AcceptOp("=")) p.Default = tr.Expr(out type);
                     p.Output = tr.Accept("OUTPUT") || tr.Accept("OUT");
-                    tr.Accept("READONLY");
                     m.Params.Add(p);
                     if (!tr.AcceptOp(",")) break;
                 }
                 if (paren) tr.ExpectOp(")");
                 if (m.Kind == "FUNCTION") { tr.Expect("RETURNS"); m.Returns = tr.TypeName(); }
-                if (tr.Accept("WITH")) do tr.Pos++; while (tr.AcceptOp(","));
                 tr.Accept("AS");
                 m.Body = tr.Pos;
                 parsed[definition] = m;
@@ -100,7 +96,6 @@ namespace SqlServerStandIn
         internal readonly Schema Schema;
         public readonly List<DataTable> Results = new List<DataTable>();
         public int RowsAffected = -1;
-        int rowCount;
 
         static Engine() { SqliteFunction.RegisterFunction(typeof(TsqlFunction)); }
 
@@ -197,15 +192,11 @@ namespace SqlServerStandIn
                 if (p == null)
                     throw new StandInException(a.Name == null ? "Procedure or function " + m.Name + " has too many arguments specified."
                         : a.Name + " is not a parameter for procedure " + m.Name + ".");
-                a.Param = p.Name;
                 vars[p.Name] = new Variable { Type = p.Type, Value = Coerce(a.Value, p.Type, null, "") };
             }
-            foreach (Module.Param p in m.Params.Where(p => !vars.ContainsKey(p.Name)))
-            {
-                if (p.Default == null)
-                    throw new StandInException("Procedure or function '" + m.Name + "' expects parameter '" + p.Name + "', which was not supplied.");
-                vars[p.Name] = new Variable { Type = p.Type, Value = Coerce(Scalar(p.Default, null), p.Type, null, "") };
-            }
+            Module.Param missing = m.Params.FirstOrDefault(p => !vars.ContainsKey(p.Name));
+            if (missing != null)
+                throw new StandInException("Procedure or function '" + m.Name + "' expects parameter '" + missing.Name + "', which was not supplied.");
             return vars;
         }
 
@@ -231,7 +222,6 @@ namespace SqlServerStandIn
             var command = new SqliteCommand(sql, connection, transaction) { CommandTimeout = 30 };
             if (vars != null)
                 foreach (var v in vars) command.Parameters.Add(new SqliteParameter("@" + v.Key.Substring(1).ToLowerInvariant(), v.Value.Value ?? DBNull.Value));
-            command.Parameters.Add(new SqliteParameter("@__rowcount", (long)rowCount));
             return command;
         }
 
@@ -249,21 +239,21 @@ namespace SqlServerStandIn
         public void NonQuery(string sql, Dictionary<string, Variable> vars)
         {
             using (SqliteCommand command = Command(sql, vars))
-            {
-                rowCount = command.ExecuteNonQuery();
-                RowsAffected = Math.Max(RowsAffected, 0) + rowCount;
-            }
+                RowsAffected = Math.Max(RowsAffected, 0) + command.ExecuteNonQuery();
+        }
+
+        // Schema statements, which affect no rows.
+        void Ddl(string sql)
+        {
+            using (SqliteCommand command = Command(sql, null))
+                command.ExecuteNonQuery();
         }
 
         public void Query(string sql, List<string> types, Dictionary<string, Variable> vars)
         {
             using (SqliteCommand command = Command(sql, vars))
             using (SqliteDataReader reader = command.ExecuteReader())
-            {
-                DataTable table = Materialize(reader, types);
-                rowCount = table.Rows.Count;
-                Results.Add(table);
-            }
+                Results.Add(Materialize(reader, types));
         }
 
         public void Assign(string sql, List<string> names, List<string> types, Dictionary<string, Variable> vars)
@@ -271,10 +261,8 @@ namespace SqlServerStandIn
             using (SqliteCommand command = Command(sql, vars))
             using (SqliteDataReader reader = command.ExecuteReader())
             {
-                rowCount = 0;
                 while (reader.Read())
                 {
-                    rowCount++;
                     for (int i = 0; i < names.Count; i++)
                     {
                         Variable v = vars[names[i]];
@@ -289,31 +277,23 @@ namespace SqlServerStandIn
             Module m = Module.Parse(definition);
             if (Schema.Modules.ContainsKey(m.Name) || Schema.HasTable(m.Name))
                 throw new StandInException("There is already an object named '" + m.Name + "' in the database.");
-            NonQuery("CREATE VIEW " + Translator.Q(Schema.ModulePrefix + m.Name) + " AS SELECT " + Translator.Quote(m.Kind) + " AS kind, "
-                + Translator.Quote(m.Returns ?? "") + " AS returns, " + Translator.Quote(definition) + " AS definition", null);
-            RowsAffected = -1;
+            Ddl("CREATE VIEW " + Translator.Q(Schema.ModulePrefix + m.Name) + " AS SELECT " + Translator.Quote(m.Kind) + " AS kind, "
+                + Translator.Quote(m.Returns ?? "") + " AS returns, " + Translator.Quote(definition) + " AS definition");
         }
 
         public void CreateTable(string sql, string table, string identity)
         {
-            NonQuery(sql, null);
+            Ddl(sql);
             if (identity != null)
             {
                 // The last value given, kept apart from the rows, so that a deleted row's value is not given again.
                 string t = Translator.Q(table), c = Translator.Q(identity), name = Translator.Quote(table);
-                NonQuery("CREATE TABLE IF NOT EXISTS tsql_identity (name TEXT PRIMARY KEY, seq INTEGER NOT NULL)", null);
-                NonQuery("CREATE TRIGGER " + Translator.Q("identity:" + table + ":" + identity) + " AFTER INSERT ON " + t + " WHEN NEW." + c
+                Ddl("CREATE TABLE IF NOT EXISTS tsql_identity (name TEXT PRIMARY KEY, seq INTEGER NOT NULL)");
+                Ddl("CREATE TRIGGER " + Translator.Q("identity:" + table + ":" + identity) + " AFTER INSERT ON " + t + " WHEN NEW." + c
                     + " IS NULL BEGIN INSERT OR IGNORE INTO tsql_identity VALUES (" + name + ", 0); UPDATE tsql_identity SET seq = max(seq, (SELECT IFNULL(MAX("
                     + c + "), 0) FROM " + t + ")) + 1 WHERE name = " + name + "; UPDATE " + t + " SET " + c
-                    + " = (SELECT seq FROM tsql_identity WHERE name = " + name + ") WHERE rowid = NEW.rowid; END", null);
+                    + " = (SELECT seq FROM tsql_identity WHERE name = " + name + ") WHERE rowid = NEW.rowid; END");
             }
-            RowsAffected = -1;
-        }
-
-        public void Drop(string kind, string name)
-        {
-            NonQuery(kind == "TABLE" ? "DROP TABLE " + Translator.Q(name) : "DROP VIEW " + Translator.Q(Schema.ModulePrefix + name), null);
-            RowsAffected = -1;
         }
 
         // A result set as SQL Server's client gives it: each column typed by its declared type, else by the expression's type.
@@ -472,20 +452,9 @@ namespace SqlServerStandIn
         {
             switch (style == null || style is DBNull ? 0 : Convert.ToInt32(style, Inv))
             {
-                case 101: return d.ToString("MM/dd/yyyy", Inv);
                 case 103: return d.ToString("dd/MM/yyyy", Inv);
-                case 104: return d.ToString("dd.MM.yyyy", Inv);
-                case 105: return d.ToString("dd-MM-yyyy", Inv);
                 case 106: return d.ToString("dd MMM yyyy", Inv);
-                case 107: return d.ToString("MMM dd, yyyy", Inv);
-                case 108: return d.ToString("HH:mm:ss", Inv);
-                case 110: return d.ToString("MM-dd-yyyy", Inv);
-                case 111: return d.ToString("yyyy/MM/dd", Inv);
-                case 112: return d.ToString("yyyyMMdd", Inv);
-                case 23: return d.ToString("yyyy-MM-dd", Inv);
                 case 120: return d.ToString("yyyy-MM-dd HH:mm:ss", Inv);
-                case 121: return d.ToString("yyyy-MM-dd HH:mm:ss.fff", Inv);
-                case 126: return d.ToString("yyyy-MM-ddTHH:mm:ss.fff", Inv);
                 default:
                     int hour = d.Hour % 12 == 0 ? 12 : d.Hour % 12;
                     return d.ToString("MMM", Inv) + " " + d.Day.ToString(Inv).PadLeft(2) + " " + d.Year + " "
@@ -493,70 +462,15 @@ namespace SqlServerStandIn
             }
         }
 
-        static string Part(object part)
+        // DATENAME and YEAR/MONTH: the datepart's name, as SQL Server spells it or abbreviates it.
+        static string DateName(object part, DateTime d)
         {
             switch (Convert.ToString(part, Inv).ToLowerInvariant())
             {
-                case "yy": case "yyyy": return "year";
-                case "qq": case "q": return "quarter";
-                case "mm": case "m": return "month";
-                case "dy": case "y": return "dayofyear";
-                case "dd": case "d": return "day";
-                case "wk": case "ww": return "week";
-                case "dw": case "w": return "weekday";
-                case "hh": return "hour";
-                case "mi": case "n": return "minute";
-                case "ss": case "s": return "second";
-                default: return Convert.ToString(part, Inv).ToLowerInvariant();
-            }
-        }
-
-        static long DatePart(string part, DateTime d)
-        {
-            switch (part)
-            {
-                case "year": return d.Year;
-                case "quarter": return (d.Month - 1) / 3 + 1;
-                case "month": return d.Month;
-                case "dayofyear": return d.DayOfYear;
-                case "day": return d.Day;
-                case "week": return (d.DayOfYear + (int)new DateTime(d.Year, 1, 1).DayOfWeek - 1) / 7 + 1;
-                case "weekday": return (int)d.DayOfWeek + 1;
-                case "hour": return d.Hour;
-                case "minute": return d.Minute;
-                case "second": return d.Second;
+                case "dw": case "w": case "weekday": return d.DayOfWeek.ToString();
+                case "mm": case "m": case "month": return d.ToString("MMMM", Inv);
+                case "yy": case "yyyy": case "year": return d.Year.ToString(Inv);
                 default: throw new StandInException("'" + part + "' is not a recognized datepart option.");
-            }
-        }
-
-        static DateTime DateAdd(string part, double amount, DateTime d)
-        {
-            int n = (int)amount;
-            switch (part)
-            {
-                case "year": return d.AddYears(n);
-                case "quarter": return d.AddMonths(3 * n);
-                case "month": return d.AddMonths(n);
-                case "week": return d.AddDays(7 * n);
-                case "hour": return d.AddHours(n);
-                case "minute": return d.AddMinutes(n);
-                case "second": return d.AddSeconds(n);
-                default: return d.AddDays(n);
-            }
-        }
-
-        static long DateDiff(string part, DateTime a, DateTime b)
-        {
-            switch (part)
-            {
-                case "year": return b.Year - a.Year;
-                case "quarter": return (b.Year - a.Year) * 4 + (b.Month - 1) / 3 - (a.Month - 1) / 3;
-                case "month": return (b.Year - a.Year) * 12 + b.Month - a.Month;
-                case "week": return (b.Date.AddDays(-(int)b.DayOfWeek) - a.Date.AddDays(-(int)a.DayOfWeek)).Days / 7;
-                case "hour": return b.Ticks / TimeSpan.TicksPerHour - a.Ticks / TimeSpan.TicksPerHour;
-                case "minute": return b.Ticks / TimeSpan.TicksPerMinute - a.Ticks / TimeSpan.TicksPerMinute;
-                case "second": return b.Ticks / TimeSpan.TicksPerSecond - a.Ticks / TimeSpan.TicksPerSecond;
-                default: return (b.Date - a.Date).Days;
             }
         }
 
@@ -571,13 +485,9 @@ namespace SqlServerStandIn
             switch (op)
             {
                 case "dt": return Coerce(a[1], "datetime", null, "");
-                case "datepart": return DatePart(Part(a[1]), ParseDate(a[2]));
-                case "datename":
-                    string part = Part(a[1]);
-                    DateTime d = ParseDate(a[2]);
-                    return part == "month" ? d.ToString("MMMM", Inv) : part == "weekday" ? d.DayOfWeek.ToString() : DatePart(part, d).ToString(Inv);
-                case "dateadd": return Date(DateAdd(Part(a[1]), Convert.ToDouble(a[2], Inv), ParseDate(a[3])));
-                case "datediff": return DateDiff(Part(a[1]), ParseDate(a[2]), ParseDate(a[3]));
+                case "datepart": return a[1].Equals("year") ? ParseDate(a[2]).Year : ParseDate(a[2]).Month;
+                case "datename": return DateName(a[1], ParseDate(a[2]));
+                case "adddays": return Date(ParseDate(a[2]).AddDays(Convert.ToDouble(a[1], Inv)));
                 case "add":
                     if (a[1] is string && a[2] is string) return (string)a[1] + (string)a[2];
                     if (a[1] is long && a[2] is long) return (long)a[1] + (long)a[2];

@@ -164,7 +164,7 @@ namespace SqlServerStandIn
                 if (t.IsOp("(")) depth++;
                 else if (t.IsOp(")")) depth--;
                 else if (i > Pos && depth == 0 && (t.IsOp(";") || t.Is("DECLARE") || t.Is("IF") || t.Is("ELSE") || t.Is("RETURN") ||
-                         t.Is("EXEC") || t.Is("EXECUTE") || t.Is("WHILE") || t.Is("BEGIN") || t.Is("PRINT"))) return;
+                         t.Is("EXEC") || t.Is("EXECUTE") || t.Is("WHILE") || t.Is("BEGIN"))) return;
                 if (!(t.Is("FROM") || t.Is("JOIN") || t.Is("UPDATE") || t.Is("INTO"))) continue;
                 int j = i + 1;
                 while (j < toks.Count && toks[j].Kind == 'i' && (toks[j].Quoted || !Reserved.Contains(toks[j].Text)))
@@ -260,15 +260,6 @@ namespace SqlServerStandIn
                 type = "bit";
                 return a + " " + op + " " + b;
             }
-            bool not = T.Is("NOT") && (Peek(1).Is("LIKE") || Peek(1).Is("IN") || Peek(1).Is("BETWEEN"));
-            if (not) Pos++;
-            string neg = not ? " NOT" : "";
-            if (Accept("LIKE"))
-            {
-                string b = Add(out tb);
-                type = "bit";
-                return a + neg + " LIKE " + b;
-            }
             if (Accept("BETWEEN"))
             {
                 string lo = Add(out tb);
@@ -277,7 +268,7 @@ namespace SqlServerStandIn
                 string hi = Add(out tb);
                 hi = Convert(hi, tb, type);
                 type = "bit";
-                return a + neg + " BETWEEN " + lo + " AND " + hi;
+                return a + " BETWEEN " + lo + " AND " + hi;
             }
             if (Accept("IN"))
             {
@@ -292,7 +283,7 @@ namespace SqlServerStandIn
                 }
                 ExpectOp(")");
                 type = "bit";
-                return a + neg + " IN (" + list + ")";
+                return a + " IN (" + list + ")";
             }
             if (Accept("IS"))
             {
@@ -313,13 +304,13 @@ namespace SqlServerStandIn
                 Pos++;
                 string b = Multiply(out tb);
                 if (type == "datetime" && IsNumeric(tb))
-                    a = "tsql('dateadd','day'," + (op == "-" ? "-(" + b + ")" : b) + "," + a + ")";
+                    a = "tsql('adddays'," + (op == "-" ? "-(" + b + ")" : b) + "," + a + ")";
                 else if (op == "+" && type == "string" && tb == "string")
                     a = "(" + a + " || " + b + ")";
                 else if (op == "+" && !(IsNumeric(type) && IsNumeric(tb)))
                 {
                     a = "tsql('add'," + a + "," + b + ")";
-                    type = type == "string" && tb == "string" ? "string" : "";
+                    type = "";
                 }
                 else
                 {
@@ -366,12 +357,6 @@ namespace SqlServerStandIn
             if (t.Kind == 'v')
             {
                 Pos++;
-                if (t.Text.StartsWith("@@"))
-                {
-                    type = "int";
-                    if (t.Text.Equals("@@ROWCOUNT", StringComparison.OrdinalIgnoreCase)) return "@__rowcount";
-                    throw new StandInException("The system function " + t.Text + " is not supported.");
-                }
                 type = varType(t.Text);
                 if (type == null) throw new StandInException("Must declare the scalar variable \"" + t.Text + "\".");
                 return "@" + t.Text.Substring(1).ToLowerInvariant();
@@ -435,7 +420,6 @@ namespace SqlServerStandIn
                 type = Schema.Normalize(target);
                 return "tsql('convert'," + Quote(target) + "," + value + "," + style + "," + Quote(tb) + ")";
             }
-            if (t.Is("CURRENT_TIMESTAMP")) { Pos++; type = "datetime"; return "tsql('getdate')"; }
             if (t.Kind != 'i' || (!t.Quoted && Reserved.Contains(t.Text) && !Peek(1).IsOp("("))) throw Syntax();
             var parts = new List<string> { t.Text };
             Pos++;
@@ -454,7 +438,7 @@ namespace SqlServerStandIn
             var args = new List<string>();
             var types = new List<string>();
             string tb;
-            if (parts.Count == 1 && (name == "DATENAME" || name == "DATEPART" || name == "DATEADD" || name == "DATEDIFF"))
+            if (parts.Count == 1 && name == "DATENAME")
             {
                 args.Add(Quote(T.Text.ToLowerInvariant()));
                 types.Add("string");
@@ -463,10 +447,7 @@ namespace SqlServerStandIn
             }
             if (name == "COUNT" && AcceptOp("*")) { args.Add("*"); types.Add(""); }
             else if (!T.IsOp(")"))
-            {
-                string distinct = Accept("DISTINCT") ? "DISTINCT " : "";
-                do { args.Add(distinct + Expr(out tb)); types.Add(tb); distinct = ""; } while (AcceptOp(","));
-            }
+                do { args.Add(Expr(out tb)); types.Add(tb); } while (AcceptOp(","));
             ExpectOp(")");
             string first = types.Count > 0 ? types[0] : "";
             string sql;
@@ -479,51 +460,33 @@ namespace SqlServerStandIn
             switch (name)
             {
                 case "GETDATE": type = "datetime"; sql = "tsql('getdate')"; break;
-                case "YEAR": case "MONTH": case "DAY":
+                case "YEAR": case "MONTH":
                     type = "int"; sql = "tsql('datepart','" + name.ToLowerInvariant() + "'," + args[0] + ")"; break;
-                case "DATEPART": case "DATEDIFF": type = "int"; sql = "tsql('" + name.ToLowerInvariant() + "'," + string.Join(",", args) + ")"; break;
                 case "DATENAME": type = "string"; sql = "tsql('datename'," + string.Join(",", args) + ")"; break;
-                case "DATEADD": type = "datetime"; sql = "tsql('dateadd'," + string.Join(",", args) + ")"; break;
                 case "ISNULL": type = first; sql = "ifnull(" + args[0] + "," + Convert(args[1], types[1], first) + ")"; break;
                 case "COUNT": type = "int"; sql = "count(" + args[0] + ")"; break;
-                case "LEN": type = "int"; sql = "length(rtrim(" + args[0] + "))"; break;
                 case "SUBSTRING": type = "string"; sql = "substr(" + string.Join(",", args) + ")"; break;
                 case "LEFT": type = "string"; sql = "substr(" + args[0] + ",1," + args[1] + ")"; break;
-                case "RIGHT": type = "string"; sql = "substr(" + args[0] + ",-(" + args[1] + "))"; break;
                 case "CHARINDEX": type = "int"; sql = "instr(" + args[1] + "," + args[0] + ")"; break;
-                case "ROW_NUMBER": case "RANK": case "DENSE_RANK": type = "bigint"; sql = name.ToLowerInvariant() + "()"; break;
-                case "UPPER": case "LOWER": case "LTRIM": case "RTRIM": case "REPLACE":
-                    type = "string"; sql = name.ToLowerInvariant() + "(" + string.Join(",", args) + ")"; break;
-                default:
-                    type = name == "AVG" && first == "int" ? "int" : first;
-                    sql = (name == "AVG" && first == "int" ? "CAST(avg(" + args[0] + ") AS INTEGER)" : name.ToLowerInvariant() + "(" + string.Join(",", args) + ")");
+                case "UPPER": type = "string"; sql = "upper(" + args[0] + ")"; break;
+                case "ROW_NUMBER":
+                    type = "bigint";
+                    Expect("OVER");
+                    ExpectOp("(");
+                    Expect("ORDER");
+                    Expect("BY");
+                    sql = "row_number() OVER (ORDER BY " + OrderList() + ")";
+                    ExpectOp(")");
                     break;
-            }
-            if (Accept("OVER"))
-            {
-                ExpectOp("(");
-                var over = new StringBuilder(" OVER (");
-                if (Accept("PARTITION")) { Expect("BY"); over.Append("PARTITION BY " + ExprList() + " "); }
-                if (Accept("ORDER")) { Expect("BY"); over.Append("ORDER BY " + OrderList()); }
-                ExpectOp(")");
-                sql += over.Append(")");
+                default: type = first; sql = name.ToLowerInvariant() + "(" + string.Join(",", args) + ")"; break;
             }
             return sql;
         }
 
         static bool IsBuiltin(string name)
         {
-            return new[] { "GETDATE", "YEAR", "MONTH", "DAY", "DATEPART", "DATEDIFF", "DATENAME", "DATEADD", "ISNULL", "COUNT", "LEN",
-                "SUBSTRING", "LEFT", "RIGHT", "CHARINDEX", "ROW_NUMBER", "RANK", "DENSE_RANK", "UPPER", "LOWER", "LTRIM", "RTRIM",
-                "REPLACE", "SUM", "MIN", "MAX", "AVG", "ABS", "ROUND", "COALESCE", "FLOOR", "CEILING" }.Contains(name);
-        }
-
-        string ExprList()
-        {
-            var items = new List<string>();
-            string t;
-            do { items.Add(Expr(out t)); } while (AcceptOp(","));
-            return string.Join(", ", items);
+            return new[] { "GETDATE", "YEAR", "MONTH", "DATENAME", "ISNULL", "COUNT", "SUBSTRING", "LEFT", "CHARINDEX", "UPPER", "ROW_NUMBER",
+                "SUM", "MIN", "MAX" }.Contains(name);
         }
 
         string OrderList()
@@ -552,7 +515,6 @@ namespace SqlServerStandIn
             Expect("SELECT");
             var sb = new StringBuilder("SELECT ");
             if (Accept("DISTINCT")) sb.Append("DISTINCT ");
-            else Accept("ALL");
             string limit = null, t;
             if (Accept("TOP"))
             {
@@ -571,12 +533,6 @@ namespace SqlServerStandIn
                     assigns.Add(T.Text);
                     Pos += 2;
                     item = Expr(out t);
-                }
-                else if (T.Kind == 'i' && (T.Quoted || !Reserved.Contains(T.Text)) && Peek(1).IsOp("="))
-                {
-                    string alias = T.Text;
-                    Pos += 2;
-                    item = Expr(out t) + " AS " + Q(alias);
                 }
                 else
                 {
@@ -599,22 +555,9 @@ namespace SqlServerStandIn
             sb.Append(string.Join(", ", items));
             if (Accept("FROM")) sb.Append(" FROM " + FromClause(FromList()));
             if (Accept("WHERE")) sb.Append(" WHERE " + Expr(out t));
-            if (Accept("GROUP")) { Expect("BY"); sb.Append(" GROUP BY " + ExprList()); }
-            if (Accept("HAVING")) sb.Append(" HAVING " + Expr(out t));
             if (Accept("ORDER")) { Expect("BY"); sb.Append(" ORDER BY " + OrderList()); }
-            bool union = T.Is("UNION") || T.Is("EXCEPT") || T.Is("INTERSECT");
-            if (limit != null)
-            {
-                sb.Append(" LIMIT " + limit);
-                if (union) sb = new StringBuilder("SELECT * FROM (" + sb + ")");
-            }
-            if (union)
-            {
-                sb.Append(" " + T.Text.ToUpperInvariant() + " ");
-                Pos++;
-                if (Accept("ALL")) sb.Append("ALL ");
-                sb.Append(Select(targetTypes, null, null));
-            }
+            if (limit != null) sb.Append(" LIMIT " + limit);
+            if (Accept("UNION")) sb.Append(" UNION " + (Accept("ALL") ? "ALL " : "") + Select(targetTypes, null, null));
             return sb.ToString();
         }
 
@@ -642,21 +585,12 @@ namespace SqlServerStandIn
                 }
                 Accept("AS");
                 if (T.Kind == 'i' && (T.Quoted || !Reserved.Contains(T.Text))) { src.Alias = T.Text; Pos++; src.Sql += " AS " + Q(src.Alias); }
-                if (T.Is("WITH") && Peek(1).IsOp("(")) { while (!T.IsOp(")")) Pos++; Pos++; }
-                if (join != null && join != "," && join != "CROSS JOIN") { Expect("ON"); src.On = Expr(out t); }
+                if (join != null && join != ",") { Expect("ON"); src.On = Expr(out t); }
                 list.Add(src);
                 if (AcceptOp(",")) join = ",";
                 else if (Accept("JOIN")) join = "INNER JOIN";
                 else if (Accept("INNER")) { Expect("JOIN"); join = "INNER JOIN"; }
-                else if (T.Is("LEFT") || T.Is("RIGHT") || T.Is("FULL"))
-                {
-                    string side = T.Text.ToUpperInvariant();
-                    Pos++;
-                    Accept("OUTER");
-                    Expect("JOIN");
-                    join = side + " JOIN";
-                }
-                else if (Accept("CROSS")) { Expect("JOIN"); join = "CROSS JOIN"; }
+                else if (Accept("LEFT")) { Accept("OUTER"); Expect("JOIN"); join = "LEFT JOIN"; }
                 else return list;
             }
         }
@@ -712,6 +646,7 @@ namespace SqlServerStandIn
             Expect("SET");
             string table;
             if (!aliases.TryGetValue(target, out table)) table = target;
+            string targetSql = Q(table);
             var sets = new List<string>();
             do
             {
@@ -728,14 +663,17 @@ namespace SqlServerStandIn
                 Source own = sources.FirstOrDefault(s => string.Equals(s.Alias ?? s.Table, target, StringComparison.OrdinalIgnoreCase));
                 var conditions = sources.Where(s => s.On != null).Select(s => "(" + s.On + ")").ToList();
                 if (own != null) sources.Remove(own);
-                foreach (Source s in sources) s.Join = s == sources[0] ? null : ",";
-                foreach (Source s in sources) s.On = null;
+                foreach (Source s in sources)
+                {
+                    s.Join = s == sources[0] ? null : ",";
+                    s.On = null;
+                }
                 if (sources.Count > 0) from = " FROM " + FromClause(sources);
                 if (conditions.Count > 0) where = string.Join(" AND ", conditions);
-                if (own != null && own.Alias != null) target = table + "\" AS \"" + own.Alias;
+                if (own != null && own.Alias != null) targetSql = Q(table) + " AS " + Q(own.Alias);
             }
             if (Accept("WHERE")) where = where == null ? Expr(out t) : where + " AND (" + Expr(out t) + ")";
-            return "UPDATE \"" + target + "\" SET " + string.Join(", ", sets) + from + (where != null ? " WHERE " + where : "");
+            return "UPDATE " + targetSql + " SET " + string.Join(", ", sets) + from + (where != null ? " WHERE " + where : "");
         }
 
         public string Delete()
@@ -757,28 +695,20 @@ namespace SqlServerStandIn
             var defs = new List<string>();
             do
             {
-                var sb = new StringBuilder();
-                bool constraint = T.Is("CONSTRAINT") || T.Is("PRIMARY") || T.Is("UNIQUE") || T.Is("FOREIGN") || T.Is("CHECK");
-                if (!constraint)
+                string column = T.Text;
+                Pos++;
+                string type = TypeName().Replace("(max)", "");
+                var sb = new StringBuilder(Q(column) + " " + type + (Schema.Normalize(type) == "string" ? " COLLATE NOCASE" : ""));
+                bool isIdentity = Accept("IDENTITY");
+                if (isIdentity)
                 {
-                    string column = T.Text;
-                    Pos++;
-                    string type = TypeName().Replace("(max)", "");
-                    sb.Append(Q(column) + " " + type + (Schema.Normalize(type) == "string" ? " COLLATE NOCASE" : ""));
-                    if (Accept("IDENTITY"))
-                    {
-                        identity = column;
-                        if (AcceptOp("(")) { while (!T.IsOp(")")) Pos++; Pos++; }
-                    }
+                    identity = column;
+                    if (AcceptOp("(")) { while (!T.IsOp(")")) Pos++; Pos++; }
                 }
-                int depth = 0;
-                while (depth > 0 || !(T.IsOp(",") || T.IsOp(")")))
+                while (!(T.IsOp(",") || T.IsOp(")")))
                 {
                     if (T.Kind == 'e') throw Syntax();
-                    if (T.IsOp("(")) depth++;
-                    if (T.IsOp(")")) depth--;
-                    if (T.Is("CLUSTERED") || T.Is("NONCLUSTERED")) { Pos++; continue; }
-                    if (identity != null && !constraint && T.Is("NOT") && Peek(1).Is("NULL")) { Pos += 2; continue; }
+                    if (isIdentity && T.Is("NOT") && Peek(1).Is("NULL")) { Pos += 2; continue; }
                     if (Accept("DEFAULT"))
                     {
                         string t;

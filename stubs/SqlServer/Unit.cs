@@ -8,7 +8,7 @@ namespace SqlServerStandIn
     public class Unit
     {
         static readonly string[] StatementWords =
-            { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "IF", "ELSE", "BEGIN", "END", "RETURN", "EXEC", "EXECUTE", "WHILE", "PRINT", "CREATE", "DROP" };
+            { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "IF", "ELSE", "BEGIN", "END", "RETURN", "EXEC", "EXECUTE", "WHILE", "CREATE" };
 
         readonly Engine engine;
         readonly string text;
@@ -54,7 +54,6 @@ namespace SqlServerStandIn
             if (tr.AcceptOp(";")) return;
             if (tr.Accept("BEGIN"))
             {
-                if (tr.Accept("TRAN") || tr.Accept("TRANSACTION")) return;
                 while (!T.Is("END"))
                 {
                     if (T.Kind == 'e') throw tr.Syntax();
@@ -103,7 +102,6 @@ namespace SqlServerStandIn
             }
             if (tr.Accept("SET"))
             {
-                if (T.Kind != 'v') { tr.Pos += 2; return; }
                 string name = T.Text;
                 Variable v;
                 if (!vars.TryGetValue(name, out v)) throw new StandInException("Must declare the scalar variable \"" + name + "\".");
@@ -139,11 +137,6 @@ namespace SqlServerStandIn
                 returned = returned || run;
                 return;
             }
-            if (tr.Accept("PRINT"))
-            {
-                tr.Expr(out type);
-                return;
-            }
             if (t.Is("CREATE"))
             {
                 Token what = tr.Peek(1);
@@ -158,14 +151,6 @@ namespace SqlServerStandIn
                 if (run) engine.CreateTable(sql, table, identity);
                 return;
             }
-            if (tr.Accept("DROP"))
-            {
-                string kind = T.Text.ToUpperInvariant();
-                tr.Pos++;
-                string name = tr.TableName();
-                if (run) engine.Drop(kind, name);
-                return;
-            }
             if (tr.Accept("EXEC") || tr.Accept("EXECUTE") || (t.Kind == 'i' && !t.Quoted && !StatementWords.Any(w => t.Is(w))))
             {
                 Exec(run);
@@ -174,10 +159,10 @@ namespace SqlServerStandIn
             throw tr.Syntax();
         }
 
-        // EXEC [@r =] name [[@param =] value [OUTPUT]], ... or EXEC (string); a batch may also name a procedure without EXEC.
+        // EXEC name [value, ...] or EXEC (string); a batch may also name a procedure without EXEC.
         void Exec(bool run)
         {
-            string resultVar = null, type;
+            string type;
             if (T.IsOp("("))
             {
                 string dynamic = tr.Expr(out type);
@@ -186,26 +171,16 @@ namespace SqlServerStandIn
                 new Unit(engine, batch, Lexer.Read(batch), 0, new Dictionary<string, Variable>(StringComparer.OrdinalIgnoreCase)).Run();
                 return;
             }
-            if (T.Kind == 'v' && tr.Peek(1).IsOp("=")) { resultVar = T.Text; tr.Pos += 2; }
             string name = tr.TableName();
             var args = new List<Arg>();
             if (!AtStatementEnd())
                 do
                 {
-                    var a = new Arg();
-                    if (T.Kind == 'v' && tr.Peek(1).IsOp("=")) { a.Name = T.Text; tr.Pos += 2; }
-                    Token first = T;
                     string value = tr.Expr(out type);
-                    if (tr.Accept("OUTPUT") || tr.Accept("OUT")) a.OutVar = first.Text;
-                    if (run) a.Value = engine.Scalar(value, vars);
-                    args.Add(a);
+                    args.Add(new Arg { Value = run ? engine.Scalar(value, vars) : DBNull.Value });
                 } while (tr.AcceptOp(","));
-            if (!run) return;
             Dictionary<string, Variable> frame;
-            object result = engine.CallProcedure(name, args, out frame);
-            foreach (Arg a in args.Where(a => a.OutVar != null))
-                vars[a.OutVar].Value = Engine.Coerce(frame[a.Param].Value, vars[a.OutVar].Type, null, Schema.Normalize(frame[a.Param].Type));
-            if (resultVar != null) vars[resultVar].Value = Convert.ToInt64(result);
+            if (run) engine.CallProcedure(name, args, out frame);
         }
     }
 }
