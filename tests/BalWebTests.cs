@@ -99,6 +99,14 @@ namespace SmartMIS.Tests
                 Assert.Equal(report.Item2, sheet.Cells["A1"].Text);
                 Assert.True(Cells(sheet).Length > 4, report.Item1 + " wrote no rows");
             }
+            JArray quarter = Rows();
+            quarter[0]["MonthDate"] = "01-Feb-2026";
+            quarter[1].Replace(((JObject)quarter[0]).DeepClone());
+            quarter[1]["MonthDate"] = "01-Mar-2026";
+            quarter[1]["Opening_PL"] = "8";
+            ExcelWorksheet summary = Workbook(site.Page("ExportYearlyLeaveSummaryXLReport", new object[] { quarter, "01-Jan-2026", "31-Mar-2026",
+                new DateTime(2026, 1, 1), new DateTime(2026, 3, 31), "LeaveSummary", "Employee", "Employee", leave, leave, 1 }));
+            Assert.Equal(new[] { "", "10", "8" }, new[] { 5, 15, 25 }.Select(c => summary.Cells[5, c].Text));
         }
 
         [Fact]
@@ -177,6 +185,7 @@ namespace SmartMIS.Tests
             site.PageResult("AutoEMail", new object[] { "asha@example.com", "Muster", "<p>Muster is ready</p>" });
             string attachment = Path.Combine(site.Root, "Masters", "MobileAppOTP.html");
             site.PageResult("AutoEMailWithAttach", new object[] { "ravi@example.com", "kiran@example.com", "Report", "<p>Attached</p>", attachment });
+            Assert.True(site.Page("AutoEMail1", new object[] { "gopal@example.com", "Notice", "<p>No server</p>" }).IsSuccessStatusCode);
             var session = new { smtpserver = Site.MailHost, fromemail = "hr@example.com", username = "hr", pwd = "" };
             Assert.True(site.Page("AutoEMail1", new object[] { "meera@example.com", "Notice", "<p>Holiday tomorrow</p>" }, null, session).IsSuccessStatusCode);
             var mails = site.Mails();
@@ -215,6 +224,8 @@ namespace SmartMIS.Tests
             Assert.Equal("1,3", (string)site.PageResult("GetSelectedItems", new object[] { items })["result"]);
             string page = site.Page("ClientFuncCallBack", new object[] { null, null, "saved", "alert('Leave saved');", true }).Content.ReadAsStringAsync().Result;
             Assert.Contains("alert('Leave saved');", page);
+            page = site.Page("ClientFuncCallBack", new object[] { null, null, "saved", "<script>alert('Leave saved');</script>", false }).Content.ReadAsStringAsync().Result;
+            Assert.Contains("\n<script>alert('Leave saved');</script>\n", page);
             Assert.Equal("", (string)site.PageResult("ValidateEmail", new object[] { "asha.k@example.co.in" })["result"]);
             Assert.Equal("Invalid Email-ID", (string)site.PageResult("ValidateEmail", new object[] { "asha@example" })["result"]);
         }

@@ -38,6 +38,7 @@ namespace SmartMIS.Tests
             Assert.Equal(absent.Month == DateTime.Today.Month ? "1" : "No", (string)employee["InfoTCCount"]);
             Assert.Equal("1", (string)employee["InfoPLCount"]);
             Assert.Equal("Pending Leaves", (string)employee["InfoPLDescription"]);
+            Assert.Equal(new[] { "1", "Pending Regularization" }, new[] { "InfoRegCount", "InfoRegDescription" }.Select(c => (string)employee[c]));
             Assert.Null((string)employee["ReturnErrorReason"]);
             JObject hod = site.PostObject("Dashboard_WidgetData", new { empid = "3", UserType = "HOD" });
             Assert.Equal("2", (string)hod["InfoPLCount"]);

@@ -191,6 +191,9 @@ namespace SmartMIS.Tests
             Assert.Equal(new object[] { "S", "RA2", 3 }, site.Sql("SELECT [Status], SanctionLevel, SanctionBy FROM LeaveEntry").Rows[0].ItemArray);
             Assert.Equal("", site.Post("HODLeaveApproval_GetLeaveHOD", new { empid = "3" }));
             Assert.Equal("asha@example.com", site.Mails().Single().To);
+            Assert.Equal("Leave Application is not pending", Hod("Sanction"));
+            site.Sql("UPDATE LeaveFlow SET Forward = 0, Sanction = 0 WHERE LeaveFlowDesc = 'HOD'");
+            Assert.Equal("Please Check the LeaveFlow Settings for Location of Employee E1 ", Hod("Sanction"));
         }
 
         [Fact]

@@ -389,6 +389,7 @@ namespace SmartMISWebApiService.Controllers
                                 int flag = DAL.IUDQueryData(str);
                                 if (flag == 1)
                                 {
+                                    returnValue = "Leave Application Approved ";
                                     DataTable dtLocAdmin = null;
                                     string strLocAdmin = "Select Mail from LeaveFlow where LocId=" + LocCode + " and LeaveFlowDesc='Admin' ";
                                     dtLocAdmin = DAL.fnGetDataTable(strLocAdmin);
@@ -480,7 +481,7 @@ namespace SmartMISWebApiService.Controllers
                                     string strKeyStatus = str[0].ToString();
                                     string strKeyMsg = str[1].ToString();
 
-                                    if (strKeyStatus.ToUpper() == "FALSE" && string.IsNullOrEmpty(strKeyMsg))
+                                    if (strKeyStatus.ToUpper() == "FALSE" && !string.IsNullOrEmpty(strKeyMsg))
                                     {
                                         returnValue = strKeyMsg;
                                     }
@@ -490,6 +491,7 @@ namespace SmartMISWebApiService.Controllers
                                     }
                                     else if (strKeyStatus.ToUpper() == "TRUE")
                                     {
+                                        returnValue = "Leave Application Approved ";
                                         //----------send mail
 
                                         DataTable dtLocAdmin = null;
@@ -549,7 +551,6 @@ namespace SmartMISWebApiService.Controllers
                             {
                                 returnValue = "Please Check the LeaveFlow Settings for Location of Employee " + EmpCode + " ";
                             }
-                            returnValue = "Leave Application Approved ";
                         }
                         if (obj.Command != null && obj.Command.Contains("Reject"))
                         {

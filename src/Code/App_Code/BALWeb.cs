@@ -550,12 +550,12 @@ namespace SmartMISWebApiService.App_Code
 
         public void ClientFuncCallBack(Control control, Type type, String key, String script, bool addScriptTags)
         {
-            ScriptManager.RegisterClientScriptBlock(control, type, key, script, true);
+            ScriptManager.RegisterClientScriptBlock(control, type, key, script, addScriptTags);
         }
 
         public void AutoEMail1(string strTo, string strSubject, string strBodyMessage)
         {
-            if (HttpContext.Current.Session["smtpserver"].ToString() == null) { return; }
+            if (HttpContext.Current.Session["smtpserver"] == null) { return; }
             try
             {
                 string fromAddress = HttpContext.Current.Session["fromemail"].ToString();

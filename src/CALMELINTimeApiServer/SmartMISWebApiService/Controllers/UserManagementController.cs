@@ -365,6 +365,7 @@ namespace SmartMISWebApiService.Controllers
                 //PENDING MANUAL ENTRY COUNT
                 DataTable dtPendingManualCount = new DataTable();
 
+                if (obj.UserType.ToString() != "EMPLOYEE")
                 try
                 {
                     if (obj.UserType.ToString() == "HOD")

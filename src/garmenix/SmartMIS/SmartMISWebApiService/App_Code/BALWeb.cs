@@ -175,8 +175,8 @@ namespace SmartMISWebApiService.App_Code
 
                             }
 
-                            iColCount = iColCount + 10;
                         }
+                        iColCount = iColCount + 10;
                         ScFromDate = ScFromDate.AddMonths(1);
                     }
                 }
