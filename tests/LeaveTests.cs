@@ -77,11 +77,11 @@ namespace SmartMIS.Tests
         public void TheRulesRefuseABackwardRangeAnOverlapAndMoreThanTheBalance()
         {
             Assert.Equal("False-To Date should not be before From Date", Check("1", "1", "-06-09", "-06-08", "1"));
-            Assert.Equal("False-Insufficient leave balance: 5 day(s) available", Check("1", "1", "-07-01", "-07-06", "6"));
+            Assert.Equal("False-Insufficient leave balance: 5.0 day(s) available", Check("1", "1", "-07-01", "-07-06", "6"));
             Assert.Equal("True-Proceed", Check("1", "2", "-07-01", "-07-06", "6"));
             Apply("1", "1", "-06-08", "-06-10", "3");
             Assert.Equal("False-Leave already applied for these dates", Check("1", "2", "-06-10", "-06-12", "3"));
-            Assert.Equal("False-Insufficient leave balance: 2 day(s) available", Check("1", "1", "-07-01", "-07-03", "3"));
+            Assert.Equal("False-Insufficient leave balance: 2.0 day(s) available", Check("1", "1", "-07-01", "-07-03", "3"));
             site.Sql("UPDATE LeaveEntry SET [Status] = 'R'");
             Assert.Equal("True-Proceed", Check("1", "1", "-06-10", "-06-12", "3"));
         }

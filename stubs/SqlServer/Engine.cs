@@ -432,6 +432,8 @@ namespace SqlServerStandIn
                     string text;
                     if (v is DateTime || (source == "datetime" && s != null)) text = FormatDate(ParseDate(v), style);
                     else if (v is bool) text = (bool)v ? "1" : "0";
+                    else if (Schema.Normalize(source) == "decimal" && source.Contains(","))
+                        text = Convert.ToDecimal(v, Inv).ToString("F" + source.TrimEnd(')').Split(',')[1], Inv);
                     else text = Convert.ToString(v, Inv);
                     int open = type.IndexOf('('), length;
                     if (open > 0 && int.TryParse(type.Substring(open + 1).TrimEnd(')'), out length))
@@ -480,11 +482,14 @@ namespace SqlServerStandIn
             string op = (string)a[0];
             if (op == "getdate") return Date(DateTime.Now);
             if (op == "call") return current.CallFunction((string)a[1], a.Skip(2));
-            if (op == "convert") return Coerce(a[2], (string)a[1], a[3], Schema.Normalize((string)a[4]) == "datetime" ? "datetime" : "");
+            if (op == "convert") return Coerce(a[2], (string)a[1], a[3], Schema.Normalize((string)a[4]) == "datetime" ? "datetime" : (string)a[4]);
             if (a.Skip(1).Any(v => v == null || v is DBNull)) return DBNull.Value;
             switch (op)
             {
                 case "dt": return Coerce(a[1], "datetime", null, "");
+                case "length":
+                    if (Convert.ToDouble(a[1], Inv) < 0) throw new StandInException("Invalid length parameter passed to the LEFT or SUBSTRING function.");
+                    return a[1];
                 case "datepart": return a[1].Equals("year") ? ParseDate(a[2]).Year : ParseDate(a[2]).Month;
                 case "datename": return DateName(a[1], ParseDate(a[2]));
                 case "adddays": return Date(ParseDate(a[2]).AddDays(Convert.ToDouble(a[1], Inv)));

@@ -30,7 +30,7 @@ namespace SqlServerStandIn
                     string type = (string)row[0], name = (string)row[1];
                     if (type == "table" && !name.StartsWith("tsql_"))
                         schema.tables[name] = Rows(connection, transaction, "PRAGMA table_info(" + Translator.Q(name) + ")")
-                            .Select(c => new KeyValuePair<string, string>((string)c[1], Normalize(Convert.ToString(c[2])))).ToList();
+                            .Select(c => new KeyValuePair<string, string>((string)c[1], Convert.ToString(c[2]))).ToList();
                     else if (type == "trigger" && name.StartsWith("identity:"))
                         schema.identities[name.Split(':')[1]] = name.Split(':')[2];
                     else if (type == "view" && name.StartsWith(ModulePrefix))
@@ -84,16 +84,17 @@ namespace SqlServerStandIn
             return columns.Select(c => c.Key);
         }
 
-        public string Type(string table, string column)
+        // A column's kind, or the type that its table declares.
+        public string Type(string table, string column, bool declared = false)
         {
             List<KeyValuePair<string, string>> columns;
             if (table == null || !tables.TryGetValue(table, out columns)) return null;
-            return columns.Where(c => c.Key.Equals(column, StringComparison.OrdinalIgnoreCase)).Select(c => c.Value).FirstOrDefault();
+            return columns.Where(c => c.Key.Equals(column, StringComparison.OrdinalIgnoreCase)).Select(c => declared ? c.Value : Normalize(c.Value)).FirstOrDefault();
         }
 
-        public string AnyType(string column)
+        public string AnyType(string column, bool declared = false)
         {
-            return tables.Keys.Select(t => Type(t, column)).FirstOrDefault(t => t != null);
+            return tables.Keys.Select(t => Type(t, column, declared)).FirstOrDefault(t => t != null);
         }
 
         public string Identity(string table)

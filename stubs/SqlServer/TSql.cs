@@ -182,16 +182,17 @@ namespace SqlServerStandIn
             }
         }
 
-        string ColumnType(string qualifier, string column)
+        string ColumnType(string qualifier, string column, bool declared = false)
         {
             string table;
-            if (qualifier != null) return schema.Type(aliases.TryGetValue(qualifier, out table) ? table : qualifier, column) ?? schema.AnyType(column) ?? "";
+            if (qualifier != null)
+                return schema.Type(aliases.TryGetValue(qualifier, out table) ? table : qualifier, column, declared) ?? schema.AnyType(column, declared) ?? "";
             foreach (string t in tables)
             {
-                string type = schema.Type(t, column);
+                string type = schema.Type(t, column, declared);
                 if (type != null) return type;
             }
-            return schema.AnyType(column) ?? "";
+            return schema.AnyType(column, declared) ?? "";
         }
 
         public string TableName()
@@ -348,17 +349,32 @@ namespace SqlServerStandIn
             return Primary(out type);
         }
 
+        // The declared type of the last variable, column or literal read, and the tokens it spans: a lone decimal cast to a string keeps its scale.
+        string declared;
+        int declaredFrom = -1, declaredTo = -1;
+
+        void Declare(int from, string type) { declared = type; declaredFrom = from; declaredTo = Pos; }
+
         string Primary(out string type)
         {
             Token t = T;
+            int from = Pos;
             string tb;
-            if (t.Kind == 'n') { Pos++; type = t.Text.Contains(".") ? "decimal" : "int"; return t.Text; }
+            if (t.Kind == 'n')
+            {
+                Pos++;
+                type = t.Text.Contains(".") ? "decimal" : "int";
+                Declare(from, type == "int" ? type : "decimal(38," + (t.Text.Length - t.Text.IndexOf('.') - 1) + ")");
+                return t.Text;
+            }
             if (t.Kind == 's') { Pos++; type = "string"; return Quote(t.Text); }
             if (t.Kind == 'v')
             {
                 Pos++;
-                type = varType(t.Text);
-                if (type == null) throw new StandInException("Must declare the scalar variable \"" + t.Text + "\".");
+                string raw = varType(t.Text);
+                if (raw == null) throw new StandInException("Must declare the scalar variable \"" + t.Text + "\".");
+                type = Schema.Normalize(raw);
+                Declare(from, raw);
                 return "@" + t.Text.Substring(1).ToLowerInvariant();
             }
             if (AcceptOp("("))
@@ -402,23 +418,25 @@ namespace SqlServerStandIn
             if (t.Is("CAST") && Peek(1).IsOp("("))
             {
                 Pos += 2;
-                string value = Expr(out tb);
+                int start = Pos;
+                string value = Expr(out tb), source = SourceType(start, tb);
                 Expect("AS");
                 string target = TypeName();
                 ExpectOp(")");
                 type = Schema.Normalize(target);
-                return "tsql('convert'," + Quote(target) + "," + value + ",NULL," + Quote(tb) + ")";
+                return "tsql('convert'," + Quote(target) + "," + value + ",NULL," + Quote(source) + ")";
             }
             if (t.Is("CONVERT") && Peek(1).IsOp("("))
             {
                 Pos += 2;
                 string target = TypeName();
                 ExpectOp(",");
-                string value = Expr(out tb), st;
+                int start = Pos;
+                string value = Expr(out tb), source = SourceType(start, tb), st;
                 string style = AcceptOp(",") ? Expr(out st) : "NULL";
                 ExpectOp(")");
                 type = Schema.Normalize(target);
-                return "tsql('convert'," + Quote(target) + "," + value + "," + style + "," + Quote(tb) + ")";
+                return "tsql('convert'," + Quote(target) + "," + value + "," + style + "," + Quote(source) + ")";
             }
             if (t.Kind != 'i' || (!t.Quoted && Reserved.Contains(t.Text) && !Peek(1).IsOp("("))) throw Syntax();
             var parts = new List<string> { t.Text };
@@ -428,8 +446,12 @@ namespace SqlServerStandIn
             string column = parts[parts.Count - 1];
             string qualifier = parts.Count > 1 ? parts[parts.Count - 2] : null;
             type = column == "*" ? "" : ColumnType(qualifier, column);
+            if (column != "*") Declare(from, ColumnType(qualifier, column, true));
             return (qualifier != null ? Q(qualifier) + "." : "") + (column == "*" ? "*" : Q(column));
         }
+
+        // An expression's declared type where it is a lone variable, column or literal; else its kind.
+        string SourceType(int start, string type) { return start == declaredFrom && Pos == declaredTo ? declared : type; }
 
         string Function(List<string> parts, out string type)
         {
@@ -465,8 +487,8 @@ namespace SqlServerStandIn
                 case "DATENAME": type = "string"; sql = "tsql('datename'," + string.Join(",", args) + ")"; break;
                 case "ISNULL": type = first; sql = "ifnull(" + args[0] + "," + Convert(args[1], types[1], first) + ")"; break;
                 case "COUNT": type = "int"; sql = "count(" + args[0] + ")"; break;
-                case "SUBSTRING": type = "string"; sql = "substr(" + string.Join(",", args) + ")"; break;
-                case "LEFT": type = "string"; sql = "substr(" + args[0] + ",1," + args[1] + ")"; break;
+                case "SUBSTRING": type = "string"; sql = "substr(" + args[0] + "," + args[1] + ",tsql('length'," + args[2] + "))"; break;
+                case "LEFT": type = "string"; sql = "substr(" + args[0] + ",1,tsql('length'," + args[1] + "))"; break;
                 case "CHARINDEX": type = "int"; sql = "instr(" + args[1] + "," + args[0] + ")"; break;
                 case "UPPER": type = "string"; sql = "upper(" + args[0] + ")"; break;
                 case "ROW_NUMBER":

@@ -28,7 +28,7 @@ namespace SqlServerStandIn
             tr = new Translator(toks, engine.Schema, name =>
             {
                 Variable v;
-                return vars.TryGetValue(name, out v) ? Schema.Normalize(v.Type) : null;
+                return vars.TryGetValue(name, out v) ? v.Type : null;
             });
             tr.Pos = start;
         }
