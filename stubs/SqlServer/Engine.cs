@@ -433,7 +433,7 @@ namespace SqlServerStandIn
                     if (v is DateTime || (source == "datetime" && s != null)) text = FormatDate(ParseDate(v), style);
                     else if (v is bool) text = (bool)v ? "1" : "0";
                     else if (Schema.Normalize(source) == "decimal" && source.Contains(","))
-                        text = Convert.ToDecimal(v, Inv).ToString("F" + source.TrimEnd(')').Split(',')[1], Inv);
+                        text = Convert.ToString(ToClr(v, source), Inv);
                     else text = Convert.ToString(v, Inv);
                     int open = type.IndexOf('('), length;
                     if (open > 0 && int.TryParse(type.Substring(open + 1).TrimEnd(')'), out length))

@@ -92,9 +92,10 @@ namespace SqlServerStandIn
             return columns.Where(c => c.Key.Equals(column, StringComparison.OrdinalIgnoreCase)).Select(c => declared ? c.Value : Normalize(c.Value)).FirstOrDefault();
         }
 
-        public string AnyType(string column, bool declared = false)
+        // The type that any table declares for a column of that name.
+        public string AnyType(string column)
         {
-            return tables.Keys.Select(t => Type(t, column, declared)).FirstOrDefault(t => t != null);
+            return tables.Keys.Select(t => Type(t, column, true)).FirstOrDefault(t => t != null);
         }
 
         public string Identity(string table)

@@ -182,17 +182,17 @@ namespace SqlServerStandIn
             }
         }
 
-        string ColumnType(string qualifier, string column, bool declared = false)
+        // The type that the column's table declares.
+        string ColumnType(string qualifier, string column)
         {
             string table;
-            if (qualifier != null)
-                return schema.Type(aliases.TryGetValue(qualifier, out table) ? table : qualifier, column, declared) ?? schema.AnyType(column, declared) ?? "";
+            if (qualifier != null) return schema.Type(aliases.TryGetValue(qualifier, out table) ? table : qualifier, column, true) ?? schema.AnyType(column) ?? "";
             foreach (string t in tables)
             {
-                string type = schema.Type(t, column, declared);
+                string type = schema.Type(t, column, true);
                 if (type != null) return type;
             }
-            return schema.AnyType(column, declared) ?? "";
+            return schema.AnyType(column) ?? "";
         }
 
         public string TableName()
@@ -445,8 +445,9 @@ namespace SqlServerStandIn
             if (T.IsOp("(") && !t.Quoted) return Function(parts, out type);
             string column = parts[parts.Count - 1];
             string qualifier = parts.Count > 1 ? parts[parts.Count - 2] : null;
-            type = column == "*" ? "" : ColumnType(qualifier, column);
-            if (column != "*") Declare(from, ColumnType(qualifier, column, true));
+            string declaredType = column == "*" ? "" : ColumnType(qualifier, column);
+            type = Schema.Normalize(declaredType);
+            Declare(from, declaredType);
             return (qualifier != null ? Q(qualifier) + "." : "") + (column == "*" ? "*" : Q(column));
         }
 
