@@ -1,7 +1,8 @@
 #!/usr/bin/env bash
 # Starts the SmartMIS Web API as IIS would host it: builds it, lays out the web root (Global.asax, Web.config,
 # Masters/, bin/), makes the database from src/Database/SmartMIS.sql if it doesn't exist yet, then runs the mail
-# server (aiosmtpd, STARTTLS offered with a self-signed certificate), fastcgi-mono-server4 and nginx on the loopback.
+# server (stubs/Mail/server.py on aiosmtpd, STARTTLS offered with a self-signed certificate), fastcgi-mono-server4 and
+# nginx on the loopback.
 # Ctrl-C stops what it started.
 #   SITE       the web root (default ./site); App_Data/ in it holds the database SmartMIS.db and the logs
 #   PORT       nginx's port (default 8080); fastcgi-mono-server4 listens on PORT+1
@@ -59,8 +60,8 @@ CONF
 pids=()
 trap 'kill "${pids[@]}" 2> /dev/null; wait' EXIT
 trap 'exit 0' INT TERM
-OPENSSL_CONF="$SITE/App_Data/mail-openssl.cnf" /usr/bin/python3 -m aiosmtpd -n -l "$MAIL_HOST:25" --tlscert "$SITE/App_Data/mail-tls.crt" --tlskey "$SITE/App_Data/mail-tls.key" \
-  --no-requiretls -c aiosmtpd.handlers.Mailbox "$MAIL_DIR" & pids+=($!)
+OPENSSL_CONF="$SITE/App_Data/mail-openssl.cnf" /usr/bin/python3 stubs/Mail/server.py "$MAIL_HOST" "$SITE/App_Data/mail-tls.crt" \
+  "$SITE/App_Data/mail-tls.key" "$MAIL_DIR" & pids+=($!)
 fastcgi-mono-server4 --applications=/:"$SITE" --socket=tcp:127.0.0.1:$((PORT + 1)) > "$SITE/App_Data/fastcgi.log" 2>&1 & pids+=($!)
 nginx -c "$SITE/App_Data/nginx.conf" & pids+=($!)
 echo "SmartMIS Web API at http://127.0.0.1:$PORT/ (routes api/...); mail sent to $MAIL_HOST:25 is kept in $MAIL_DIR/new"

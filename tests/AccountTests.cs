@@ -80,6 +80,8 @@ namespace SmartMIS.Tests
             Assert.Equal("Error : Your Email is not valid one.", site.Post("RegisterMobileSendEmail", new { Email = "who@example.com", sOTP = "1" }));
             Assert.Empty(site.Mails());
             Assert.Equal("Error : No entry in Employee found.", site.Post("RegisterMobileVerifyOTP", new { Email = "gopal@example.com" }));
+            site.Sql("UPDATE SMTPSettings SET smtpserver = '127.0.0.9'");
+            Assert.Equal("Error : In Sending Email", site.Post("RegisterMobileSendEmail", new { Email = "asha@example.com", sOTP = "4821" }));
         }
 
         [Fact]

@@ -65,6 +65,10 @@ namespace SmartMIS.Tests
             Assert.Contains("Department : Stores", cells);
             Assert.Contains("Asha", cells);
             Assert.Contains("Total Records : 2", cells);
+            JArray two = Rows();
+            two[1]["Location"] = "Pune";
+            args[0] = two;
+            Assert.Equal(new[] { "Location : Pune", "Company : Acme", "Department : Stores" }, Cells(Workbook(site.Page("ExportXLReport", args))).SkipWhile(c => c != "Location : Pune").Take(3));
             var counts = new JArray(new JObject { ["Location"] = "Mumbai", ["Company"] = "Acme", ["GroupName"] = "Sales", ["OrderName"] = "GEN", ["Present"] = 20.0,
                 ["Absent"] = 1.0, ["WO"] = 4.0, ["HL"] = 1.0, ["Leave"] = 2.0, ["OT"] = 0.0, ["OTStrength"] = 0.0 });
             string[] header = { "Sr.No", "Shift", "Present", "Absent", "WO", "HL", "Leave", "OT", "OT Strength", "Total" };
@@ -80,14 +84,16 @@ namespace SmartMIS.Tests
             DateTime from = new DateTime(2026, 12, 1), to = new DateTime(2026, 12, 2);
             string[] daily = { "EmpCode", "EmpName", "Date", "WorkHrs", "CoreHrs", "InoutHrs" }, leave = { "EmpCode", "EmpName", "MonthDate", "Opening_PL",
                 "Opening_CL", "Opening_SL", "PL", "CL", "SL", "Closing_PL", "Closing_CL", "Closing_SL" };
+            JArray two = Rows();
+            two[1]["Location"] = "Pune";
             var deployed = new JArray(new JObject { ["Location"] = "Mumbai", ["department"] = "Sales", ["srno"] = "1", ["section"] = "Floor", ["AA"] = "3", ["Total"] = "3" });
             var reports = new[]
             {
-                Tuple.Create("ExportMonthlyXLReport", "Monthly Muster Report  : 01-Dec-2026 : To : 31-Dec-2026", new object[] { Rows(), "01-Dec-2026", "31-Dec-2026", "Muster", "Employee", "Employee", Columns, Columns, 3 }),
-                Tuple.Create("ExportYearlyXLReport", "Yearly Muster Report from : 01-Dec-2026 : To : 31-Dec-2026", new object[] { Rows(), "01-Dec-2026", "31-Dec-2026", "Muster", "Employee", "Employee", Columns, Columns, 3 }),
-                Tuple.Create("ExportMonthlyPunchReport", "Monthly Punch Report from : 01-Dec-2026 : To : 31-Dec-2026", new object[] { Rows(), "01-Dec-2026", "31-Dec-2026", "Punch", "Employee", "Employee", new[] { "EmpCode", "EmpName", "1", "16" }, new[] { "Sr", "Code", "Name", "1", "16" }, 1 }),
-                Tuple.Create("ExportMonthlyLeaveInfoReport", "Monthly Leave Report from : 01-Dec-2026 : To : 31-Dec-2026", new object[] { Rows(), "01-Dec-2026", "31-Dec-2026", "Leave", "Employee", "Employee", new[] { "SrNo", "EmpCode", "EmpName", "SanctionedName" }, Columns, 1 }),
-                Tuple.Create("ExportYearly_OT_LATE_EARLY_XLReport", "Yearly Late Report from : 01-Dec-2026 : To : 31-Dec-2026", new object[] { Rows(), "01-Dec-2026", "31-Dec-2026", "Late", "Employee", "Employee", new[] { "SrNo", "EmpCode", "EmpName", "CNT_LATE", "HRS_LATE", "TOTCNT", "TOTHRS" }, Columns }),
+                Tuple.Create("ExportMonthlyXLReport", "Monthly Muster Report  : 01-Dec-2026 : To : 31-Dec-2026", new object[] { two, "01-Dec-2026", "31-Dec-2026", "Muster", "Employee", "Employee", Columns, Columns, 3 }),
+                Tuple.Create("ExportYearlyXLReport", "Yearly Muster Report from : 01-Dec-2026 : To : 31-Dec-2026", new object[] { two, "01-Dec-2026", "31-Dec-2026", "Muster", "Employee", "Employee", Columns, Columns, 3 }),
+                Tuple.Create("ExportMonthlyPunchReport", "Monthly Punch Report from : 01-Dec-2026 : To : 31-Dec-2026", new object[] { two, "01-Dec-2026", "31-Dec-2026", "Punch", "Employee", "Employee", new[] { "EmpCode", "EmpName", "1", "16" }, new[] { "Sr", "Code", "Name", "1", "16" }, 1 }),
+                Tuple.Create("ExportMonthlyLeaveInfoReport", "Monthly Leave Report from : 01-Dec-2026 : To : 31-Dec-2026", new object[] { two, "01-Dec-2026", "31-Dec-2026", "Leave", "Employee", "Employee", new[] { "SrNo", "EmpCode", "EmpName", "SanctionedName" }, Columns, 1 }),
+                Tuple.Create("ExportYearly_OT_LATE_EARLY_XLReport", "Yearly Late Report from : 01-Dec-2026 : To : 31-Dec-2026", new object[] { two, "01-Dec-2026", "31-Dec-2026", "Late", "Employee", "Employee", new[] { "SrNo", "EmpCode", "EmpName", "CNT_LATE", "HRS_LATE", "TOTCNT", "TOTHRS" }, Columns }),
                 Tuple.Create("ExportMonthlyCoreHRSXLReport", "Monthly CoreHours Report from : 01-Dec-2026 : To : 02-Dec-2026", new object[] { Rows(), "01-Dec-2026", "02-Dec-2026", from, to, "CoreHours", "Employee", "Employee", daily, daily, 1 }),
                 Tuple.Create("ExportYearlyLeaveSummaryXLReport", "Yearly LeaveSummary Report from : 01-Dec-2026 : To : 02-Dec-2026", new object[] { Rows(), "01-Dec-2026", "02-Dec-2026", from, to, "LeaveSummary", "Employee", "Employee", leave, leave, 1 }),
                 Tuple.Create("ExportDailyDeployedXLReport", "Daily Deployed Report from : 01-Dec-2026", new object[] { Rows(), "01-Dec-2026", "01-Dec-2026", "Deployed", "Employee", "Employee", Columns, Columns }),
@@ -98,6 +104,7 @@ namespace SmartMIS.Tests
                 ExcelWorksheet sheet = Workbook(site.Page(report.Item1, report.Item3));
                 Assert.Equal(report.Item2, sheet.Cells["A1"].Text);
                 Assert.True(Cells(sheet).Length > 4, report.Item1 + " wrote no rows");
+                if (report.Item3[0] == two) Assert.Equal(2, Cells(sheet).Count(c => c == "Company : Acme"));
             }
             JArray quarter = Rows();
             quarter[0]["MonthDate"] = "01-Feb-2026";
@@ -129,7 +136,7 @@ namespace SmartMIS.Tests
         {
             string[] columns = { "EmpCode", "EmpName", "Date", "WorkHrs", "CoreHrs", "InoutHrs" };
             site.PageResult("ExportDBMailMonthlyCoreHRSXLReport", new object[] { "E2", Rows(), "CoreHours", "Employee", "Employee", columns, columns });
-            using (var package = new ExcelPackage(new FileInfo(site.MailReport("E2.xls"))))
+            using (var package = new ExcelPackage(new FileInfo(site.MailReport("E2.xlsx"))))
             {
                 ExcelWorksheet sheet = package.Workbook.Worksheets[1];
                 Assert.Equal("Monthly CoreHours Report from : 01-Dec-2026 : To : 02-Dec-2026", sheet.Cells["A1"].Text);
@@ -152,6 +159,10 @@ namespace SmartMIS.Tests
             Func<string, object[], string, JToken> call = (name, args, sig) => site.PageResult(name, args, sig)["result"];
             Assert.Equal(5, (int)call("fnGetIntScalar", new object[] { "SELECT COUNT(*) FROM Employee" }, null));
             Assert.Equal("Asha", (string)call("fnGetStringScalar", new object[] { "SELECT [Name] FROM Employee WHERE EmpCode = 'E1'" }, null));
+            Assert.Null((string)call("fnGetStringScalar", new object[] { "SELECT [Name] FROM Employee WHERE EmpCode = 'E9'" }, null));
+            Assert.False(site.Page("fnGetIntScalar", new object[] { "SELECT COUNT(*) FROM Muster" }).IsSuccessStatusCode);
+            Assert.False(site.Page("fnGetStringScalar", new object[] { "SELECT [Name] FROM Muster" }).IsSuccessStatusCode);
+            Assert.False(site.Page("fnReturnScalar", new object[] { "WOHL_Count", new object[] { 1 }, "@TotalWOHL" }).IsSuccessStatusCode);
             Assert.Equal("E1", (string)call("fnGetDataTable", new object[] { "GetEmployee", new object[] { 4 } }, null)[0]["EmpCode"]);
             Assert.Equal("Pune", (string)call("fnGetDataTable", new object[] { "SELECT Location FROM Location WHERE LocId = 23" }, "String")[0]["Location"]);
             site.Sql("INSERT INTO LeaveReason (Reason) VALUES ('Personal')");
@@ -171,12 +182,14 @@ namespace SmartMIS.Tests
             call("IUDProcData1", new object[] { null, null, "CancelLeaveRequest", new object[] { 2, 1, null }, log }, null);
             call("IUDExecProcQuery", new object[] { "InsertErrorLog", new object[] { "7", "Disk full", "E1", "Leave", "LeaveApplication.aspx", "Save" }, log }, null);
             call("IUDProcData", new object[] { "LeaveSanction", new object[] { 1 }, log }, null);
+            Assert.Equal("", (string)call("IUProcData", new object[] { "LeaveSanction", new object[] { 1 }, "@ProceedFlag", "@Message" }, null));
             call("InsertErrorLog", new object[] { "9", "Timeout", "E2", "Muster", "Muster.aspx", "Load" }, null);
             Assert.Equal(new object[] { true, true }, site.Sql("SELECT CancelRequest FROM LeaveEntry ORDER BY LeaveEntryId").Rows.Cast<System.Data.DataRow>().Select(r => r[0]));
-            Assert.Equal(new[] { "Disk full", "The number of parameters does not match number of values for stored procedure.", "Timeout" },
+            string mismatch = "The number of parameters does not match number of values for stored procedure.";
+            Assert.Equal(new[] { "Disk full", mismatch, mismatch, "Timeout" },
                 site.Sql("SELECT ErrorMessage FROM ErrorLog ORDER BY ErrorLogId").Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
             Assert.Equal("True-False-False", (string)call("GetUserAccess", new object[] { "LeaveApplication.aspx", 1 }, null));
-            Assert.Equal("true-true-true", (string)call("GetUserAccess", new object[] { "Muster.aspx", 1 }, null));
+            Assert.Equal("false-false-false", (string)call("GetUserAccess", new object[] { "Muster.aspx", 1 }, null));
         }
     
         [Fact]

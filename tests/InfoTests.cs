@@ -110,7 +110,8 @@ namespace SmartMIS.Tests
             Assert.Equal("MAR-" + year, site.Get("SelectTopmonthfromparam"));
             Assert.Equal("570", site.Post("dboMINS", new { time = "09:30" }));
             Assert.Equal("1085", site.Post("dboMINS", new { time = "18:05" }));
-            Assert.Equal("0", site.Post("dboMINS", new { time = "930" }));
+            Assert.Equal("0", site.Post("dboMINS", new { time = "00:00" }));
+            Assert.Equal("", site.Post("dboMINS", new { time = "930" }));
         }
     }
 }

@@ -54,6 +54,7 @@ namespace SmartMISWebApiService.App_Code
             catch (Exception ex)
             {
                 strMsg = ex.Message.ToString();
+                throw;
             }
             return nScalarval;
         }
@@ -72,6 +73,7 @@ namespace SmartMISWebApiService.App_Code
             catch (Exception ex)
             {
                 strMsg = ex.Message.ToString();
+                throw;
             }
             return sScalarval;
         }
@@ -89,6 +91,7 @@ namespace SmartMISWebApiService.App_Code
             catch (Exception ex)
             {
                 strMsg = ex.Message.ToString();
+                throw;
             }
             return sScalarval;
         }
@@ -102,11 +105,12 @@ namespace SmartMISWebApiService.App_Code
                 Database db = DatabaseFactory.CreateDatabase();
                 System.Data.Common.DbCommand dbCmd = db.GetSqlStringCommand(sqlQuery);
                 dbCmd.CommandTimeout = 0;
-                sScalarval = db.ExecuteScalar(dbCmd).ToString();
+                sScalarval = db.ExecuteScalar(dbCmd)?.ToString();
             }
             catch (Exception ex)
             {
                 strMsg = ex.Message.ToString();
+                throw;
             }
             return sScalarval;
         }
@@ -311,6 +315,7 @@ namespace SmartMISWebApiService.App_Code
                     tran.Rollback();
                     ErrorNo = Ex.GetHashCode().ToString();
                     ErrorDesc = Ex.Message.ToString();
+                    InsertErrorLog(ErrorNo, ErrorDesc, "", "", "", storedProcName);
                 }
 
                 finally
@@ -344,6 +349,7 @@ namespace SmartMISWebApiService.App_Code
                     tran.Rollback();
                     ErrorNo = Ex.GetHashCode().ToString();
                     ErrorDesc = Ex.Message.ToString();
+                    InsertErrorLog(ErrorNo, ErrorDesc, "", "", "", storedProcName);
                 }
                 finally
                 {
@@ -570,6 +576,7 @@ namespace SmartMISWebApiService.App_Code
                 using (SmtpClient smtp = new SmtpClient(smtpserver))
                 {
                     smtp.EnableSsl = true;
+                    smtp.Credentials = new System.Net.NetworkCredential(uname, pwd);
                     smtp.Send(mailMsg);
                 }
             }
@@ -577,6 +584,7 @@ namespace SmartMISWebApiService.App_Code
             {
                 Console.WriteLine("Unknown exception occurred {0} ", ex.Message);
                 Console.WriteLine("{0}", ex.ToString());
+                throw;
             }
         }
         public void AutoEMail(string strTo, string strSubject, string strBodyMessage)
@@ -604,6 +612,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     Console.WriteLine("Unknown exception occurred {0} ", ex.Message);
                     Console.WriteLine("{0}", ex.ToString());
+                    throw;
                 }
             }
         }
@@ -634,6 +643,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     Console.WriteLine("Unknown exception occurred {0} ", ex.Message);
                     Console.WriteLine("{0}", ex.ToString());
+                    throw;
                 }
             }
         }

@@ -101,7 +101,7 @@ namespace SmartMISWebApiService.App_Code
                         bool bCom = false;
                         string sCompany1 = dtLocations.Rows[j - 1]["Company"].ToString();
                         sCompany = dtLocations.Rows[j]["Company"].ToString();
-                        if (!sCompany.Equals(sCompany1))
+                        if (!sCompany.Equals(sCompany1) || !sLocation.Equals(sLocation1))
                         {
                             iRow++;
                             excelWorksheet.Cells["A" + iRow].Value = "Company : " + sCompany;
@@ -383,7 +383,7 @@ namespace SmartMISWebApiService.App_Code
                         bool bCom = false;
                         string sCompany1 = dtLocations.Rows[j - 1]["Company"].ToString();
                         sCompany = dtLocations.Rows[j]["Company"].ToString();
-                        if (!sCompany.Equals(sCompany1))
+                        if (!sCompany.Equals(sCompany1) || !sLocation.Equals(sLocation1))
                         {
                             iRow++;
                             excelWorksheet.Cells["A" + iRow].Value = "Company : " + sCompany;

@@ -151,7 +151,7 @@ namespace SmartMISWebApiService.App_Code
                         previousCompany = dtGroup.Rows[i - 1]["Company"].ToString();
                         currentCompany = dtGroup.Rows[i]["Company"].ToString();
 
-                        if (!currentCompany.Equals(previousCompany))
+                        if (!currentCompany.Equals(previousCompany) || !currentLocation.Equals(previousLocation))
                         {
                             irow++;
                             ws.Cells["A" + irow].Value = "Company : " + currentCompany;

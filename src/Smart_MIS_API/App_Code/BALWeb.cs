@@ -96,7 +96,7 @@ namespace SmartMISWebApiService.App_Code
             if (dt.Rows.Count > 0)
                 sAccess = dt.Rows[0]["Add"].ToString() + "-" + dt.Rows[0]["Edit"] + "-" + dt.Rows[0]["Delete"];
             else
-                sAccess = "true-true-true";
+                sAccess = "false-false-false";
 
             return sAccess;
         }

@@ -136,7 +136,7 @@ namespace SmartMISWebApiService.App_Code
                         bool bFlag = false;
                         string sCompanyPrev = dtGroupCol.Rows[i - 1]["Company"].ToString();
                         sCompany = dtGroupCol.Rows[i]["Company"].ToString();
-                        if (!sCompany.Equals(sCompanyPrev))
+                        if (!sCompany.Equals(sCompanyPrev) || !sLocation.Equals(sLocationPrev))
                         {
                             iRow +=1;
                             objworksheet.Cells["A" + iRow].Value = "Company : " + sCompany;

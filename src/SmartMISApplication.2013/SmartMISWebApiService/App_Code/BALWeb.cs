@@ -137,7 +137,7 @@ namespace SmartMISWebApiService.App_Code
                         bool bLocationChanged = false;
                         sCompPrev = dtGroup.Rows[irowcount - 1]["Company"].ToString();
                         sCheckComp = dtGroup.Rows[irowcount]["Company"].ToString();
-                        if (!sCheckComp.Equals(sCompPrev))
+                        if (!sCheckComp.Equals(sCompPrev) || !sCheckLoc.Equals(sLocPrev))
                         {
                             irow++;
                             ws.Cells["A" + irow].Value = "Company : " + sCheckComp;
@@ -442,7 +442,7 @@ namespace SmartMISWebApiService.App_Code
                         bool bLocationChanged = false;
                         sCompPrev = dtGroup.Rows[irowcount - 1]["Company"].ToString();
                         sCheckComp = dtGroup.Rows[irowcount]["Company"].ToString();
-                        if (!sCheckComp.Equals(sCompPrev))
+                        if (!sCheckComp.Equals(sCompPrev) || !sCheckLoc.Equals(sLocPrev))
                         {
                             irow++;
                             ws.Cells["A" + irow].Value = "Company : " + sCheckComp;

@@ -287,7 +287,7 @@ namespace SmartMISWebApiService.App_Code
                 //Save Excel in FileServer
                 String fileStorePath = System.Web.HttpContext.Current.Server.MapPath("MailReports");
                 System.IO.FileInfo objFI;
-                objFI = new FileInfo(Path.Combine(fileStorePath, sReptto + ".xls"));
+                objFI = new FileInfo(Path.Combine(fileStorePath, sReptto + ".xlsx"));
                 if (objFI.Exists)
                 { //If file found, delete it    
                     objFI.Delete();
