@@ -36,6 +36,8 @@ namespace SmartMIS.Tests
             Assert.Equal("False", (string)session["MENUGEOTAG"]);
             Assert.Equal(Site.MailHost, (string)session["SMPTPSERVER"]);
             Assert.Equal("smartmis@example.com", (string)session["FROMEMAIL"]);
+            Assert.Null(session["USERNAME"]);
+            Assert.Null(session["PWD"]);
         }
 
         [Fact]
@@ -85,10 +87,17 @@ namespace SmartMIS.Tests
         }
 
         [Fact]
-        public void ResetPasswordSetsItByTheEmployeesEmailUnlessTheyLeft()
+        public void ResetPasswordSetsItByTheOneTimePasswordMailedToTheEmployeeUnlessTheyLeft()
         {
-            Assert.Equal("Password set Succesfully", site.Post("ResetPassword", new { Email = "asha@example.com", NewPword = "fresh" }));
+            Assert.Equal("Success : Please check your mail. You would have received OTP", site.Post("ResetPassword", new { Email = "asha@example.com", NewPword = "fresh" }));
+            Assert.Equal("E1", (string)LogIn("E1", "secret")["LOGINID"]);
+            Mail mail = site.Mails().Single();
+            Assert.Equal("asha@example.com", mail.To);
+            string otp = System.Text.RegularExpressions.Regex.Match(mail.Text, "<b>([0-9]{6})</b>").Groups[1].Value;
+            Assert.Equal("Error : OTP is not valid", site.Post("ResetPassword", new { Email = "ravi@example.com", NewPword = "fresh", sOTP = otp }));
+            Assert.Equal("Password set Succesfully", site.Post("ResetPassword", new { Email = "asha@example.com", NewPword = "fresh", sOTP = otp }));
             Assert.Equal("E1", (string)LogIn("E1", "fresh")["LOGINID"]);
+            Assert.Equal("Error : OTP is not valid", site.Post("ResetPassword", new { Email = "asha@example.com", NewPword = "again", sOTP = otp }));
             site.Sql("INSERT INTO UserManagement (LoginId, PWord, UserType) VALUES ('E4', '" + Site.Secret + "', 'EMPLOYEE')");
             Assert.Equal("Error : Password Reset UnSuccesfull, No entry found against your id",
                 site.Post("ResetPassword", new { Email = "gopal@example.com", NewPword = "fresh" }));

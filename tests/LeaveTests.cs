@@ -63,7 +63,8 @@ namespace SmartMIS.Tests
             Assert.Equal("True-Proceed", Check("1", "1", "-06-08", "-06-09", "2"));
             Assert.Equal("True-RECOMMEND", Apply("1", "1", "-06-08", "-06-09", "2"));
             Assert.Equal("P", Status(1));
-            JObject answer = site.PostObject("LeaveEntry_SendMailOnSuccess", new { MailTo = "RECOMMEND" });
+            Apply("2", "2", "-06-10", "-06-10", "1", "E2");
+            JObject answer = site.PostObject("LeaveEntry_SendMailOnSuccess", new { MailTo = "RECOMMEND", empid = "1" });
             Assert.Equal("false", (string)answer["IsLeaveProceessSuccesful"]);
             Mail mail = site.Mails().Single();
             Assert.Equal("ravi@example.com", mail.To);
@@ -90,10 +91,10 @@ namespace SmartMIS.Tests
         public void TheNextMailGoesToTheHodOrTheLocationAdminsByTheLeaveFlow()
         {
             Assert.Equal("True-HOD", Apply("2", "2", "-06-08", "-06-08", "1", "E2"));
-            site.PostObject("LeaveEntry_SendMailOnSuccess", new { MailTo = "HOD" });
+            site.PostObject("LeaveEntry_SendMailOnSuccess", new { MailTo = "HOD", empid = "2" });
             Assert.Contains("Dear  Kiran,", site.Mails().Single(m => m.To == "kiran@example.com").Text);
             Assert.Equal("True-ADMIN", Apply("3", "2", "-06-09", "-06-09", "1", "E3"));
-            site.PostObject("LeaveEntry_SendMailOnSuccess", new { MailTo = "ADMIN" });
+            site.PostObject("LeaveEntry_SendMailOnSuccess", new { MailTo = "ADMIN", empid = "3" });
             Mail admin = site.Mails().Single(m => m.To == "meera@example.com");
             Assert.Contains("Dear Ms. Meera,", admin.Text);
             Assert.Contains("E3 : Kiran has applied for LWP", admin.Text);
@@ -120,6 +121,9 @@ namespace SmartMIS.Tests
         {
             Apply("1", "1", "-06-08", "-06-09", "2");
             site.Sql("UPDATE LeaveEntry SET [Status] = 'S'");
+            Assert.Equal("Some Error has occured", site.Post("LeaveEntry_CancelLeaveRequest",
+                new { LeaveEntryId = "1", UserId = "2", Status = "Sanctioned", HREmailId = "hr@example.com" }));
+            Assert.Empty(site.Mails());
             Assert.Equal("Mail Sent to HR", site.Post("LeaveEntry_CancelLeaveRequest",
                 new { LeaveEntryId = "1", UserId = "1", Status = "Sanctioned", HREmailId = "hr@example.com" }));
             Assert.Equal(true, site.Scalar("SELECT CancelRequest FROM LeaveEntry"));
@@ -131,9 +135,9 @@ namespace SmartMIS.Tests
             Assert.Equal(1, (int)site.Scalar("SELECT COUNT(*) FROM LeaveEntry"));
         }
 
-        JObject Recommend(string command, string reason = null)
+        JObject Recommend(string command, string reason = null, string userId = "2")
         {
-            return site.PostObject("LeaveApprovalRec_ApproveReject", new { LeaveEntryId = "1", empid = "1", Command = command, UserId = "2", Reason = reason });
+            return site.PostObject("LeaveApprovalRec_ApproveReject", new { LeaveEntryId = "1", empid = "1", Command = command, UserId = userId, Reason = reason });
         }
 
         [Fact]
@@ -141,6 +145,8 @@ namespace SmartMIS.Tests
         {
             Apply("1", "1", "-06-08", "-06-09", "2");
             Assert.Equal("E1", (string)site.PostArray("LeaveApprovalREC_GetRA1PendingLeaveApproval", new { empid = "2" }).Single()["Empcode"]);
+            Assert.Equal("Try again Later !!!", (string)Recommend("Sanction", null, "3")["ErrorReason"]);
+            Assert.Equal(false, site.Scalar("SELECT Recommend FROM LeaveEntry"));
             Assert.Equal("Leave Application Forwarded E1 ", (string)Recommend("Sanction")["ErrorReason"]);
             Assert.Equal(new object[] { true, 2 }, site.Sql("SELECT Recommend, ApprovalByRecommend FROM LeaveEntry").Rows[0].ItemArray);
             Assert.Equal("", site.Post("LeaveApprovalREC_GetRA1PendingLeaveApproval", new { empid = "2" }));
@@ -187,6 +193,11 @@ namespace SmartMIS.Tests
         {
             Apply("1", "1", "-06-08", "-06-09", "2");
             Assert.Equal("E1", (string)site.PostArray("HODLeaveApproval_GetLeaveHOD", new { empid = "3" }).Single()["Empcode"]);
+            Apply("2", "2", "-06-10", "-06-10", "1", "E2");
+            Assert.Equal("", site.Post("HODApproveRejectLeave", new { LeaveEntryId = "1", empid = "1", Command = "Sanction", UserId = "2" }));
+            Assert.Equal("", site.Post("HODApproveRejectLeave", new { LeaveEntryId = "2", empid = "1", Command = "Sanction", UserId = "3" }));
+            Assert.Equal(new[] { "P", "P" }, site.Sql("SELECT [Status] FROM LeaveEntry").Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
+            site.Sql("DELETE FROM LeaveEntry WHERE LeaveEntryId = 2");
             Assert.Equal("Leave Application Approved ", Hod("Sanction"));
             Assert.Equal(new object[] { "S", "RA2", 3 }, site.Sql("SELECT [Status], SanctionLevel, SanctionBy FROM LeaveEntry").Rows[0].ItemArray);
             Assert.Equal("", site.Post("HODLeaveApproval_GetLeaveHOD", new { empid = "3" }));

@@ -59,7 +59,8 @@ namespace SmartMISWebApiService.Controllers
                 int.TryParse(obj.LeaveEntryId, out leaveEntryKey);
                 string LeaveEntryId = leaveEntryKey.ToString();
                 int empKey = Convert.ToInt32(obj.empid);
-                string strEmpDetails = "Select LocId,EmpCode from Employee where Empid=" + empKey + "    ";
+                string strEmpDetails = "Select LocId,EmpCode from Employee where Empid=" + empKey + " and Empid in (Select EmpId from LeaveEntry where LeaveEntryId=" + LeaveEntryId + ") " +
+                    "and ReptTo in (Select E.Empid from Employee E inner join UserManagement UM on UM.LoginId=E.EmpCode where UM.UserId=" + Convert.ToInt32(obj.UserId) + ")";
                 DataTable dtEmpDetails = DAL.fnGetDataTable(strEmpDetails);
                 if (dtEmpDetails.Rows.Count > 0)
                 {
@@ -367,7 +368,8 @@ namespace SmartMISWebApiService.Controllers
                 int.TryParse(obj.LeaveEntryId, out leaveEntryKey);
                 string LeaveEntryId = leaveEntryKey.ToString();
                 int empKey = Convert.ToInt32(obj.empid);
-                string strEmpDetails = "Select LocId,EmpCode from Employee Where Empid=" + empKey + "";
+                string strEmpDetails = "Select LocId,EmpCode from Employee Where Empid=" + empKey + " and Empid in (Select EmpId from LeaveEntry where LeaveEntryId=" + LeaveEntryId + ") " +
+                    "and HODId in (Select E.Empid from Employee E inner join UserManagement UM on UM.LoginId=E.EmpCode where UM.UserId=" + Convert.ToInt32(obj.UserId) + ")";
                 DataTable dtEmpDetails = DAL.fnGetDataTable(strEmpDetails);
                 if (dtEmpDetails.Rows.Count > 0)
                 {

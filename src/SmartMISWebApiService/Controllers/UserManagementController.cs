@@ -120,8 +120,6 @@ namespace SmartMISWebApiService.Controllers
                 {
                     empdata.SMPTPSERVER = dtsmtp.Rows[0]["smtpserver"].ToString();
                     empdata.FROMEMAIL = dtsmtp.Rows[0]["fromemail"].ToString();
-                    empdata.USERNAME = dtsmtp.Rows[0]["username"].ToString();
-                    empdata.PWD = dtsmtp.Rows[0]["password"].ToString();
                 }
             }
             catch (Exception ex)

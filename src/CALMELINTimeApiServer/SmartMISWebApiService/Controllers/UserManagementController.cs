@@ -177,12 +177,33 @@ namespace SmartMISWebApiService.Controllers
             }
         }
 
+        // The one-time password last mailed for a reset, by email; a reset takes it once.
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, string> ResetOTPs =
+            new System.Collections.Concurrent.ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
         [HttpPost]
         [Route("api/ResetPassword")]
         public string ResetPassword(UserManagement um)
         {
             try
             {
+                string sentOTP;
+                if (string.IsNullOrEmpty(um.sOTP))
+                {
+                    //Send Email with the OTP that the reset asks for
+                    DataTable dtt = DAL.fnGetDataTable("Select Name from employee where EMail='" + EscapeSqlLiteral(um.Email.ToString()) + "' and (LeftDate is null or LeftDate = '')");
+                    if (dtt.Rows.Count != 1)
+                        return JsonConvert.SerializeObject("Error : Password Reset UnSuccesfull, No entry found against your id");
+                    byte[] random = new byte[4];
+                    using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider()) rng.GetBytes(random);
+                    string OTP = (BitConverter.ToUInt32(random, 0) % 1000000).ToString("D6");
+                    string mailBody = File.ReadAllText(HttpContext.Current.Server.MapPath(@"~/Masters/MobileAppOTP.html"));
+                    DAL.AutoEMail(um.Email, "SmartMIS App : One Time Password Verification", mailBody.Replace("@EmpName", dtt.Rows[0]["Name"].ToString()).Replace("@OTP", OTP));
+                    ResetOTPs[um.Email] = OTP;
+                    return JsonConvert.SerializeObject("Success : Please check your mail. You would have received OTP");
+                }
+                if (!ResetOTPs.TryRemove(um.Email, out sentOTP) || sentOTP != um.sOTP)
+                    return JsonConvert.SerializeObject("Error : OTP is not valid");
                 string encry_pass_New = DAL.EncryptPassword(um.NewPword.ToString());
                 string sqlIns = "update u set u.pword='" + EscapeSqlLiteral(encry_pass_New) + "' " +
                                 "from  UserManagement u, Employee  e " +

@@ -486,7 +486,7 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                 if (obj.MailTo.ToUpper() == "RECOMMEND")
                 {
                     DataTable dt;
-                    string strQry = "select MAX(LeaveEntryId) as LeaveEntryId  from LeaveEntry";
+                    string strQry = "select MAX(LeaveEntryId) as LeaveEntryId  from LeaveEntry where EmpId=" + Convert.ToInt32(obj.empid);
                     dt = DAL.fnGetDataTable(strQry);
                     string sId = dt.Rows[0]["LeaveEntryId"].ToString();
 
@@ -542,7 +542,7 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                 if (obj.MailTo.ToUpper() == "HOD")
                     {
                         DataTable dt;
-                        string strQry = "select MAX  (LeaveEntryId) as LeaveEntryId  from LeaveEntry";
+                        string strQry = "select MAX  (LeaveEntryId) as LeaveEntryId  from LeaveEntry where EmpId=" + Convert.ToInt32(obj.empid);
                         dt = DAL.fnGetDataTable(strQry);
                         string sId = dt.Rows[0]["LeaveEntryId"].ToString();
 
@@ -600,7 +600,7 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                     if (obj.MailTo.ToUpper() == "ADMIN")
                     {
                         DataTable dt;
-                        string strQry = "select MAX  (LeaveEntryId) as LeaveEntryId  from LeaveEntry";
+                        string strQry = "select MAX  (LeaveEntryId) as LeaveEntryId  from LeaveEntry where EmpId=" + Convert.ToInt32(obj.empid);
                         dt = DAL.fnGetDataTable(strQry);
                         string sId = dt.Rows[0]["LeaveEntryId"].ToString();
 
@@ -685,6 +685,9 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
             try
             {
                 string strsql="";
+                if (DAL.fnGetIntScalar("Select Count(*) from LeaveEntry LE inner join Employee E on E.Empid=LE.EmpId inner join UserManagement UM on UM.LoginId=E.EmpCode " +
+                    "where LE.LeaveEntryId=" + Convert.ToInt32(obj.LeaveEntryId) + " and UM.UserId=" + Convert.ToInt32(obj.UserId)) == 0)
+                    return JsonConvert.SerializeObject("Some Error has occured");
                 
                     if (Convert.ToString(obj.Status).Contains("Sanctioned"))
                     {
