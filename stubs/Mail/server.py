@@ -24,6 +24,6 @@ host, certfile, keyfile, maildir = sys.argv[1:]
 context = ssl.create_default_context(ssl.Purpose.CLIENT_AUTH)
 context.load_cert_chain(certfile, keyfile)
 loop = asyncio.new_event_loop()
-loop.run_until_complete(loop.create_server(lambda: SMTP(Handler(maildir), tls_context=context, require_starttls=False,
+loop.run_until_complete(loop.create_server(lambda: SMTP(Handler(maildir), tls_context=context,
     authenticator=lambda server, session, envelope, mechanism, data: AuthResult(success=True)), host, 25))
 loop.run_forever()

@@ -187,7 +187,6 @@ namespace SmartMISWebApiService.Controllers
         {
             try
             {
-                string sentOTP;
                 if (string.IsNullOrEmpty(um.sOTP))
                 {
                     //Send Email with the OTP that the reset asks for
@@ -202,7 +201,7 @@ namespace SmartMISWebApiService.Controllers
                     ResetOTPs[um.Email] = OTP;
                     return JsonConvert.SerializeObject("Success : Please check your mail. You would have received OTP");
                 }
-                if (!ResetOTPs.TryRemove(um.Email, out sentOTP) || sentOTP != um.sOTP)
+                if (!ResetOTPs.TryRemove(um.Email, out string sentOTP) || sentOTP != um.sOTP)
                     return JsonConvert.SerializeObject("Error : OTP is not valid");
                 string encry_pass_New = DAL.EncryptPassword(um.NewPword.ToString());
                 string sqlIns = "update u set u.pword='" + EscapeSqlLiteral(encry_pass_New) + "' " +
