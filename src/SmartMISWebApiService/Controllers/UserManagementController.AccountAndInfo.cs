@@ -551,11 +551,11 @@ namespace SmartMISWebApiService.Controllers
 
 
 
-                    List<jsonobjects.objGetTimeCardreturn> prvtimeCardTeam = new List<jsonobjects.objGetTimeCardreturn>();
+                    List<jsonobjects.objGetTimeCardreturn> timeCardList = new List<jsonobjects.objGetTimeCardreturn>();
 
                     for (int i = 0; i < dtTimeCard.Rows.Count; i++)
                     {
-                        prvtimeCardTeam.Add(new jsonobjects.objGetTimeCardreturn()
+                        timeCardList.Add(new jsonobjects.objGetTimeCardreturn()
                         {
                             Date = dtTimeCard.Rows[i]["Date"].ToString(),
                             Empid = dtTimeCard.Rows[i]["EmpID"].ToString(),
@@ -574,7 +574,7 @@ namespace SmartMISWebApiService.Controllers
                         });
                     }
 
-                    string response = JsonConvert.SerializeObject(prvtimeCardTeam);
+                    string response = JsonConvert.SerializeObject(timeCardList);
                     return response;
 
 

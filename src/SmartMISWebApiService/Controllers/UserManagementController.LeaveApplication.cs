@@ -58,9 +58,8 @@ namespace SmartMISWebApiService.Controllers
                 }
                 if (ds.Tables[0].Rows.Count > 0 || ds.Tables[1].Rows.Count > 0)
                 {
-                    string jsonInvoker = JsonConvert.SerializeObject(obj);
-                    SmartMISDAL.jsonobjects.objGetBindLeaveCode obj1 = JsonConvert.DeserializeObject<SmartMISDAL.jsonobjects.objGetBindLeaveCode>(jsonInvoker);
-                    return jsonInvoker;
+                    string json = JsonConvert.SerializeObject(obj);
+                    return json;
                 }
             }
             catch (System.Exception ex)
@@ -349,14 +348,14 @@ namespace SmartMISWebApiService.Controllers
         {
             try
             {
-                string strXMLVals = "";
+                string strResult = "";
                 string sp = "WOHL_Count";
                 string errparam = "@TotalWOHL";
                 object[] param = new object[] { obj.empid, obj.leavedatefrom, obj.leavedateto,obj.LeaveCode,null};
-                strXMLVals = DAL.fnReturnScalar(sp, param, errparam);
-                if(!string.IsNullOrEmpty(strXMLVals))
+                strResult = DAL.fnReturnScalar(sp, param, errparam);
+                if(!string.IsNullOrEmpty(strResult))
                 {
-                    string json = JsonConvert.SerializeObject(strXMLVals);
+                    string json = JsonConvert.SerializeObject(strResult);
                     return json;
                 }
              }
@@ -398,11 +397,11 @@ namespace SmartMISWebApiService.Controllers
                 object[] param = new object[] { Convert.ToInt32(obj.empid), obj.sYear, Convert.ToInt32(obj.LeaveId), Convert.ToDateTime(obj.sFromDate), Convert.ToDateTime(obj.sTodate), Convert.ToDouble(obj.Days), 
 Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(obj.UserId), Convert.ToDateTime(obj.AppliedDate), null, null };
                 string sp = "LeaveRulesCheck";
-                string strXMLVals = DAL.IUProcData(sp, param, "@ProceedFlag", "@Message");
+                string strResult = DAL.IUProcData(sp, param, "@ProceedFlag", "@Message");
 
-                if (strXMLVals != null)
+                if (strResult != null)
                 {
-                    string json = JsonConvert.SerializeObject(strXMLVals);
+                    string json = JsonConvert.SerializeObject(strResult);
                     return json;
                 }
                 else
@@ -424,10 +423,10 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                 Convert.ToDouble(obj.Caldays),obj.UserId,
                 null,null};
                 string sp = "LeaveEntry_COFFAvail";
-                string strXMLVals = DAL.IUProcData(sp, param, "@ProceedFlag", "@Message");
-                if (strXMLVals != null)
+                string strResult = DAL.IUProcData(sp, param, "@ProceedFlag", "@Message");
+                if (strResult != null)
                 {
-                    string json = JsonConvert.SerializeObject(strXMLVals);
+                    string json = JsonConvert.SerializeObject(strResult);
                     return json;
                 }
                 else
@@ -456,17 +455,17 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                 Convert.ToString(obj.sInTime), Convert.ToString(obj.sOutTime), Convert.ToBoolean(flag),null,null};
 
                 string sp = "IULeaveEntry";
-                string strXMLVals = DAL.IUProcData(sp, param, "@ProceedFlag", "@MailTo");
+                string strResult = DAL.IUProcData(sp, param, "@ProceedFlag", "@MailTo");
 
-                if (strXMLVals != null)
+                if (strResult != null)
                 {
-                    string json = JsonConvert.SerializeObject(strXMLVals);
+                    string json = JsonConvert.SerializeObject(strResult);
                     return json;
 
                 }
                 else
                 {
-                    return strXMLVals.ToString();
+                    return strResult.ToString();
                 }
             }
             catch (Exception ex)
