@@ -27,61 +27,61 @@ namespace SmartMISWebApiService.App_Code
                 excelWorksheet.Cells[1, 1, 2, 1].Style.HorizontalAlignment = OfficeOpenXml.Style.ExcelHorizontalAlignment.Left;
 
                 int iRow = 3; int iCol = 0;
-                foreach (string stxt in PrintColumns)
+                foreach (string sColumn in PrintColumns)
                 {
-                    excelWorksheet.Cells[iRow, iCol + 1].Value = stxt;
+                    excelWorksheet.Cells[iRow, iCol + 1].Value = sColumn;
                     excelWorksheet.Cells[iRow, iCol + 1].Style.Font.Bold = true;
-                    if (stxt.ToString().Equals("Sr.No"))
+                    if (sColumn.Equals("Sr.No"))
                     {
                         excelWorksheet.Cells[iRow, 1].Style.HorizontalAlignment = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
                     }
                     iCol++;
                 }
 
-                DataTable dtLocations = null; int iRPType = 0;
+                DataTable dtGroup = null; int iReportType = 0;
                 if (sGroupCol.Equals("Shift")) { sGroupCol = "ShiftCode"; }
                 if (sSubGroupCol.Equals("Shift")) { sSubGroupCol = "ShiftCode"; }
                 if (sGroupCol.Equals("Employee") && sSubGroupCol.Equals("Employee"))
                 {
-                    dtLocations = dtReport.DefaultView.ToTable(true, new string[] { "Location", "Company" }); iRPType = 1;
+                    dtGroup = dtReport.DefaultView.ToTable(true, new string[] { "Location", "Company" }); iReportType = 1;
                 }
                 if (!sGroupCol.Equals("Employee") && sSubGroupCol.Equals("Employee"))
                 {
-                    dtLocations = dtReport.DefaultView.ToTable(true, new string[] { "Location", "Company", sGroupCol }); iRPType = 2;
+                    dtGroup = dtReport.DefaultView.ToTable(true, new string[] { "Location", "Company", sGroupCol }); iReportType = 2;
                 }
                 if (sGroupCol.Equals("Employee") && !sSubGroupCol.Equals("Employee"))
                 {
-                    dtLocations = dtReport.DefaultView.ToTable(true, new string[] { "Location", "Company", sSubGroupCol }); iRPType = 3;
+                    dtGroup = dtReport.DefaultView.ToTable(true, new string[] { "Location", "Company", sSubGroupCol }); iReportType = 3;
                 }
                 if (!sGroupCol.Equals("Employee") && !sSubGroupCol.Equals("Employee"))
                 {
-                    dtLocations = dtReport.DefaultView.ToTable(true, new string[] { "Location", "Company", sGroupCol, sSubGroupCol }); iRPType = 4;
+                    dtGroup = dtReport.DefaultView.ToTable(true, new string[] { "Location", "Company", sGroupCol, sSubGroupCol }); iReportType = 4;
                 }
                 iRow++;
-                string sSubRow = null; string sSubRow1 = null;
+                string sGroup = null; string sGroupPrev = null;
                 int iRecords = 0;
-                for (int j = 0; j <= dtLocations.Rows.Count - 1; j++)
+                for (int j = 0; j <= dtGroup.Rows.Count - 1; j++)
                 {
                     string sLocation, sCompany = "";
                     ////CALCULATE AND PERFORM GROUPING
                     if (j == 0)
                     {
-                        sLocation = dtLocations.Rows[j]["Location"].ToString();
+                        sLocation = dtGroup.Rows[j]["Location"].ToString();
                         excelWorksheet.Cells["A" + iRow].Value = "Location : " + sLocation;
                         excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                         excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Red);
                         iRow++;
-                        sCompany = dtLocations.Rows[j]["Company"].ToString();
+                        sCompany = dtGroup.Rows[j]["Company"].ToString();
                         excelWorksheet.Cells["A" + iRow].Value = "Company : " + sCompany;
                         excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                         excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Green);
-                        if (iRPType != 1)
+                        if (iReportType != 1)
                         {
                             if (!sGroupCol.Equals("Employee"))
                             {
                                 iRow++;
-                                sSubRow = dtLocations.Rows[j][sGroupCol].ToString();
-                                excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtLocations.Rows[j][sGroupCol].ToString();
+                                sGroup = dtGroup.Rows[j][sGroupCol].ToString();
+                                excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtGroup.Rows[j][sGroupCol].ToString();
                                 excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                 excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Blue);
                             }
@@ -89,51 +89,51 @@ namespace SmartMISWebApiService.App_Code
                     }
                     else
                     {
-                        string sLocation1 = dtLocations.Rows[j - 1]["Location"].ToString();
-                        sLocation = dtLocations.Rows[j]["Location"].ToString();
-                        if (!sLocation.Equals(sLocation1))
+                        string sLocationPrev = dtGroup.Rows[j - 1]["Location"].ToString();
+                        sLocation = dtGroup.Rows[j]["Location"].ToString();
+                        if (!sLocation.Equals(sLocationPrev))
                         {
                             iRow += 2;
                             excelWorksheet.Cells["A" + iRow].Value = "Location : " + sLocation;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Red);
                         }
-                        bool bCom = false;
-                        string sCompany1 = dtLocations.Rows[j - 1]["Company"].ToString();
-                        sCompany = dtLocations.Rows[j]["Company"].ToString();
-                        if (!sCompany.Equals(sCompany1) || !sLocation.Equals(sLocation1))
+                        bool bNewCompany = false;
+                        string sCompanyPrev = dtGroup.Rows[j - 1]["Company"].ToString();
+                        sCompany = dtGroup.Rows[j]["Company"].ToString();
+                        if (!sCompany.Equals(sCompanyPrev) || !sLocation.Equals(sLocationPrev))
                         {
                             iRow++;
                             excelWorksheet.Cells["A" + iRow].Value = "Company : " + sCompany;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Green);
-                            bCom = true;
+                            bNewCompany = true;
                         }
-                        if (iRPType != 1)
+                        if (iReportType != 1)
                         {
-                            if (bCom)
+                            if (bNewCompany)
                             {
                                 if (!sGroupCol.Equals("Employee"))
                                 {
                                     iRow++;
-                                    sSubRow = dtLocations.Rows[j][sGroupCol].ToString();
-                                    excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtLocations.Rows[j][sGroupCol].ToString();
+                                    sGroup = dtGroup.Rows[j][sGroupCol].ToString();
+                                    excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtGroup.Rows[j][sGroupCol].ToString();
                                     excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                     excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Blue);
-                                    sSubRow1 = dtLocations.Rows[j - 1][sGroupCol].ToString();
-                                    sSubRow = dtLocations.Rows[j][sGroupCol].ToString();
+                                    sGroupPrev = dtGroup.Rows[j - 1][sGroupCol].ToString();
+                                    sGroup = dtGroup.Rows[j][sGroupCol].ToString();
                                 }
                             }
                             else
                             {
                                 if (!sGroupCol.Equals("Employee"))
                                 {
-                                    sSubRow1 = dtLocations.Rows[j - 1][sGroupCol].ToString();
-                                    sSubRow = dtLocations.Rows[j][sGroupCol].ToString();
-                                    if (!sSubRow.Equals(sSubRow1))
+                                    sGroupPrev = dtGroup.Rows[j - 1][sGroupCol].ToString();
+                                    sGroup = dtGroup.Rows[j][sGroupCol].ToString();
+                                    if (!sGroup.Equals(sGroupPrev))
                                     {
                                         iRow++;
-                                        excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtLocations.Rows[j][sGroupCol].ToString();
+                                        excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtGroup.Rows[j][sGroupCol].ToString();
                                         excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                         excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Blue);
                                     }
@@ -145,29 +145,29 @@ namespace SmartMISWebApiService.App_Code
                     iRow++;
                     //GET DATA FOR SELECTED GROUP OR LOCATION
                     DataView dvFilterData = new DataView(dtReport);
-                    switch (iRPType)
+                    switch (iReportType)
                     {
                         case 1: dvFilterData.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "'";
                             break;
                         case 2: dvFilterData.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") +
-                                "' AND " + sGroupCol + "='" + sSubRow.Replace("'", "''") + "'"; break;
+                                "' AND " + sGroupCol + "='" + sGroup.Replace("'", "''") + "'"; break;
                         case 3:
                             if (!sSubGroupCol.Equals("Employee"))
                             {
-                                string sSubRow2 = dtLocations.Rows[j][sSubGroupCol].ToString();
-                                excelWorksheet.Cells["A" + iRow].Value = sSubGroupCol + " : " + dtLocations.Rows[j][sSubGroupCol].ToString();
+                                string sSubGroup = dtGroup.Rows[j][sSubGroupCol].ToString();
+                                excelWorksheet.Cells["A" + iRow].Value = sSubGroupCol + " : " + dtGroup.Rows[j][sSubGroupCol].ToString();
                                 excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                 excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Maroon);
                                 dvFilterData.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "' AND " +
-                                          sSubGroupCol + "='" + sSubRow2.Replace("'", "''") + "'";
+                                          sSubGroupCol + "='" + sSubGroup.Replace("'", "''") + "'";
                             } break;
                         case 4:
-                            string sSubRow3 = dtLocations.Rows[j][sSubGroupCol].ToString();
-                            excelWorksheet.Cells["A" + iRow].Value = sSubGroupCol + " : " + dtLocations.Rows[j][sSubGroupCol].ToString();
+                            string sSubGroupValue = dtGroup.Rows[j][sSubGroupCol].ToString();
+                            excelWorksheet.Cells["A" + iRow].Value = sSubGroupCol + " : " + dtGroup.Rows[j][sSubGroupCol].ToString();
                             excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Maroon);
                             dvFilterData.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "' AND " + sGroupCol +
-                                "='" + sSubRow.Replace("'", "''") + "' AND " + sSubGroupCol + "='" + sSubRow3.Replace("'", "''") + "'";
+                                "='" + sGroup.Replace("'", "''") + "' AND " + sSubGroupCol + "='" + sSubGroupValue.Replace("'", "''") + "'";
                             break;
                     }
 
@@ -177,23 +177,22 @@ namespace SmartMISWebApiService.App_Code
                         dvFilterData.Sort = "EmpCode";
                         dt = dvFilterData.ToTable(false, DisplayColumns);
 
-                        string scode = ""; int iRow1 = 3;
-                        int iFromColIndex = 0;
-                        iFromColIndex = dt.Columns["SanctionedName"].Ordinal;
+                        string sPrevEmpCode = ""; int iFirstCol = 3;
+                        int iLastCol = dt.Columns["SanctionedName"].Ordinal;
 
-                        int iIndex = 1;
+                        int iSrNo = 1;
                         foreach (DataRow dr in dt.Rows)
                         {
-                            if (!scode.Equals(dr["EmpCode"].ToString()))
+                            if (!sPrevEmpCode.Equals(dr["EmpCode"].ToString()))
                             {
                                 iRow++; iCol = 1;
                                 foreach (DataColumn colm in dt.Columns)
                                 {
                                     if (colm.ColumnName == "SrNo")
                                     {
-                                        excelWorksheet.Cells[iRow, iCol].Value = iIndex;
+                                        excelWorksheet.Cells[iRow, iCol].Value = iSrNo;
                                         excelWorksheet.Cells[iRow, 1].Style.HorizontalAlignment = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
-                                        iIndex++;
+                                        iSrNo++;
                                         iRecords++; iCol++;
                                     }
                                     else
@@ -209,14 +208,14 @@ namespace SmartMISWebApiService.App_Code
                                 foreach (DataColumn colm in dt.Columns)
                                 {
                                     int iOrdinal = colm.Ordinal;
-                                    if (iOrdinal >= iRow1 && iOrdinal <= iFromColIndex)
+                                    if (iOrdinal >= iFirstCol && iOrdinal <= iLastCol)
                                     {
                                         excelWorksheet.Cells[iRow, iCol].Value = dr[colm].ToString();
                                         iCol++;
                                     }
                                 }
                             }
-                            scode = dr["EmpCode"].ToString();
+                            sPrevEmpCode = dr["EmpCode"].ToString();
                         }
                     }
                 }
@@ -289,17 +288,17 @@ namespace SmartMISWebApiService.App_Code
                 excelWorksheet.Cells[1, 1, 2, 1].Style.HorizontalAlignment = OfficeOpenXml.Style.ExcelHorizontalAlignment.Left;
 
                 int iRow = 3; int iCol = 0;
-                foreach (string stxt in PrintColumns)
+                foreach (string sColumn in PrintColumns)
                 {
                     if (iCol <= 2)
                     {
-                        excelWorksheet.Cells[iRow, iCol + 1].Value = stxt;
+                        excelWorksheet.Cells[iRow, iCol + 1].Value = sColumn;
                         excelWorksheet.Cells[iRow, iCol + 1].Style.Font.Bold = true;
                         iCol++;
                     }
                     else
                     {
-                        excelWorksheet.Cells[iRow, iCol + 1].Value = stxt;
+                        excelWorksheet.Cells[iRow, iCol + 1].Value = sColumn;
                         excelWorksheet.Cells[iRow, iCol + 1].Style.Font.Bold = true;
                         excelWorksheet.Cells[iRow, iCol + 1].Style.HorizontalAlignment = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
 
@@ -311,59 +310,59 @@ namespace SmartMISWebApiService.App_Code
 
                         iCol += 2;
                     }
-                    if (stxt.ToString().Equals("Sr.No"))
+                    if (sColumn.Equals("Sr.No"))
                     {
                         excelWorksheet.Cells[iRow, 1].Style.HorizontalAlignment = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
                     }
                 }
 
                 iRow++;
-                DataTable dtLocations = null; int iRPType = 0;
+                DataTable dtGroup = null; int iReportType = 0;
                 if (sGroupCol.Equals("Shift")) { sGroupCol = "ShiftCode"; }
                 if (sSubGroupCol.Equals("Shift")) { sSubGroupCol = "ShiftCode"; }
                 if (sGroupCol.Equals("Employee") && sSubGroupCol.Equals("Employee"))
                 {
-                    dtLocations = dtReport1.DefaultView.ToTable(true, new string[] { "Location", "Company" }); iRPType = 1;
+                    dtGroup = dtReport1.DefaultView.ToTable(true, new string[] { "Location", "Company" }); iReportType = 1;
                 }
                 if (!sGroupCol.Equals("Employee") && sSubGroupCol.Equals("Employee"))
                 {
-                    dtLocations = dtReport1.DefaultView.ToTable(true, new string[] { "Location", "Company", sGroupCol }); iRPType = 2;
+                    dtGroup = dtReport1.DefaultView.ToTable(true, new string[] { "Location", "Company", sGroupCol }); iReportType = 2;
                 }
                 if (sGroupCol.Equals("Employee") && !sSubGroupCol.Equals("Employee"))
                 {
-                    dtLocations = dtReport1.DefaultView.ToTable(true, new string[] { "Location", "Company", sSubGroupCol }); iRPType = 3;
+                    dtGroup = dtReport1.DefaultView.ToTable(true, new string[] { "Location", "Company", sSubGroupCol }); iReportType = 3;
                 }
                 if (!sGroupCol.Equals("Employee") && !sSubGroupCol.Equals("Employee"))
                 {
-                    dtLocations = dtReport1.DefaultView.ToTable(true, new string[] { "Location", "Company", sGroupCol, sSubGroupCol }); iRPType = 4;
+                    dtGroup = dtReport1.DefaultView.ToTable(true, new string[] { "Location", "Company", sGroupCol, sSubGroupCol }); iReportType = 4;
                 }
 
                 iRow++;
-                string sSubRow = null; string sSubRow1 = null;
+                string sGroup = null; string sGroupPrev = null;
                 int iRecords = 0;
 
-                for (int j = 0; j <= dtLocations.Rows.Count - 1; j++)
+                for (int j = 0; j <= dtGroup.Rows.Count - 1; j++)
                 {
                     string sLocation, sCompany = "";
                     ////CALCULATE AND PERFORM GROUPING
                     if (j == 0)
                     {
-                        sLocation = dtLocations.Rows[j]["Location"].ToString();
+                        sLocation = dtGroup.Rows[j]["Location"].ToString();
                         excelWorksheet.Cells["A" + iRow].Value = "Location : " + sLocation;
                         excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                         excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Red);
                         iRow++;
-                        sCompany = dtLocations.Rows[j]["Company"].ToString();
+                        sCompany = dtGroup.Rows[j]["Company"].ToString();
                         excelWorksheet.Cells["A" + iRow].Value = "Company : " + sCompany;
                         excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                         excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Green);
-                        if (iRPType != 1)
+                        if (iReportType != 1)
                         {
                             if (!sGroupCol.Equals("Employee"))
                             {
                                 iRow++;
-                                sSubRow = dtLocations.Rows[j][sGroupCol].ToString();
-                                excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtLocations.Rows[j][sGroupCol].ToString();
+                                sGroup = dtGroup.Rows[j][sGroupCol].ToString();
+                                excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtGroup.Rows[j][sGroupCol].ToString();
                                 excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                 excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Blue);
                             }
@@ -371,51 +370,51 @@ namespace SmartMISWebApiService.App_Code
                     }
                     else
                     {
-                        string sLocation1 = dtLocations.Rows[j - 1]["Location"].ToString();
-                        sLocation = dtLocations.Rows[j]["Location"].ToString();
-                        if (!sLocation.Equals(sLocation1))
+                        string sLocationPrev = dtGroup.Rows[j - 1]["Location"].ToString();
+                        sLocation = dtGroup.Rows[j]["Location"].ToString();
+                        if (!sLocation.Equals(sLocationPrev))
                         {
                             iRow += 2;
                             excelWorksheet.Cells["A" + iRow].Value = "Location : " + sLocation;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Red);
                         }
-                        bool bCom = false;
-                        string sCompany1 = dtLocations.Rows[j - 1]["Company"].ToString();
-                        sCompany = dtLocations.Rows[j]["Company"].ToString();
-                        if (!sCompany.Equals(sCompany1) || !sLocation.Equals(sLocation1))
+                        bool bNewCompany = false;
+                        string sCompanyPrev = dtGroup.Rows[j - 1]["Company"].ToString();
+                        sCompany = dtGroup.Rows[j]["Company"].ToString();
+                        if (!sCompany.Equals(sCompanyPrev) || !sLocation.Equals(sLocationPrev))
                         {
                             iRow++;
                             excelWorksheet.Cells["A" + iRow].Value = "Company : " + sCompany;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Green);
-                            bCom = true;
+                            bNewCompany = true;
                         }
-                        if (iRPType != 1)
+                        if (iReportType != 1)
                         {
-                            if (bCom)
+                            if (bNewCompany)
                             {
                                 if (!sGroupCol.Equals("Employee"))
                                 {
                                     iRow++;
-                                    sSubRow = dtLocations.Rows[j][sGroupCol].ToString();
-                                    excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtLocations.Rows[j][sGroupCol].ToString();
+                                    sGroup = dtGroup.Rows[j][sGroupCol].ToString();
+                                    excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtGroup.Rows[j][sGroupCol].ToString();
                                     excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                     excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Blue);
-                                    sSubRow1 = dtLocations.Rows[j - 1][sGroupCol].ToString();
-                                    sSubRow = dtLocations.Rows[j][sGroupCol].ToString();
+                                    sGroupPrev = dtGroup.Rows[j - 1][sGroupCol].ToString();
+                                    sGroup = dtGroup.Rows[j][sGroupCol].ToString();
                                 }
                             }
                             else
                             {
                                 if (!sGroupCol.Equals("Employee"))
                                 {
-                                    sSubRow1 = dtLocations.Rows[j - 1][sGroupCol].ToString();
-                                    sSubRow = dtLocations.Rows[j][sGroupCol].ToString();
-                                    if (!sSubRow.Equals(sSubRow1))
+                                    sGroupPrev = dtGroup.Rows[j - 1][sGroupCol].ToString();
+                                    sGroup = dtGroup.Rows[j][sGroupCol].ToString();
+                                    if (!sGroup.Equals(sGroupPrev))
                                     {
                                         iRow++;
-                                        excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtLocations.Rows[j][sGroupCol].ToString();
+                                        excelWorksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtGroup.Rows[j][sGroupCol].ToString();
                                         excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                         excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Blue);
                                     }
@@ -427,33 +426,33 @@ namespace SmartMISWebApiService.App_Code
                     iRow++;
                     //GET DATA FOR SELECTED GROUP OR LOCATION
                     DataView dvFilterData = new DataView(dtReport);
-                    switch (iRPType)
+                    switch (iReportType)
                     {
                         case 1:
                             dvFilterData.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "'";
                             break;
                         case 2:
                             dvFilterData.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") +
-                            "' AND " + sGroupCol + "='" + sSubRow.Replace("'", "''") + "'";
+                            "' AND " + sGroupCol + "='" + sGroup.Replace("'", "''") + "'";
                             break;
                         case 3:
                             if (!sSubGroupCol.Equals("Employee"))
                             {
-                                string sSubRow2 = dtLocations.Rows[j][sSubGroupCol].ToString();
-                                excelWorksheet.Cells["A" + iRow].Value = sSubGroupCol + " : " + dtLocations.Rows[j][sSubGroupCol].ToString();
+                                string sSubGroup = dtGroup.Rows[j][sSubGroupCol].ToString();
+                                excelWorksheet.Cells["A" + iRow].Value = sSubGroupCol + " : " + dtGroup.Rows[j][sSubGroupCol].ToString();
                                 excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                 excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Maroon);
                                 dvFilterData.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "' AND " +
-                                          sSubGroupCol + "='" + sSubRow2.Replace("'", "''") + "'";
+                                          sSubGroupCol + "='" + sSubGroup.Replace("'", "''") + "'";
                             }
                             break;
                         case 4:
-                            string sSubRow3 = dtLocations.Rows[j][sSubGroupCol].ToString();
-                            excelWorksheet.Cells["A" + iRow].Value = sSubGroupCol + " : " + dtLocations.Rows[j][sSubGroupCol].ToString();
+                            string sSubGroupValue = dtGroup.Rows[j][sSubGroupCol].ToString();
+                            excelWorksheet.Cells["A" + iRow].Value = sSubGroupCol + " : " + dtGroup.Rows[j][sSubGroupCol].ToString();
                             excelWorksheet.Cells["A" + iRow].Style.Font.Bold = true;
                             excelWorksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Maroon);
                             dvFilterData.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "' AND " + sGroupCol +
-                                "='" + sSubRow.Replace("'", "''") + "' AND " + sSubGroupCol + "='" + sSubRow3.Replace("'", "''") + "'";
+                                "='" + sGroup.Replace("'", "''") + "' AND " + sSubGroupCol + "='" + sSubGroupValue.Replace("'", "''") + "'";
                             break;
                     }
 
@@ -463,7 +462,7 @@ namespace SmartMISWebApiService.App_Code
                         dvFilterData.Sort = "EmpCode";
                         dt = dvFilterData.ToTable(false, DisplayColumns);
 
-                        int iIndex = 1;
+                        int iSrNo = 1;
                         foreach (DataRow dr in dt.Rows)
                         {
                             iRow++; iCol = 1;
@@ -471,9 +470,9 @@ namespace SmartMISWebApiService.App_Code
                             {
                                 if (colm.ColumnName.Equals("SRNO"))
                                 {
-                                    excelWorksheet.Cells[iRow, iCol].Value = iIndex;
+                                    excelWorksheet.Cells[iRow, iCol].Value = iSrNo;
                                     excelWorksheet.Cells[iRow, 1].Style.HorizontalAlignment = OfficeOpenXml.Style.ExcelHorizontalAlignment.Center;
-                                    iIndex++;
+                                    iSrNo++;
                                     iRecords++; iCol++;
                                 }
                                 else
