@@ -98,7 +98,7 @@ namespace SmartMISWebApiService.App_Code
                 string previousCompany;
                 string currentGroupValue = null;
                 string currentSubGroupValue = null;
-                string previousSubGroupValue;
+                string previousGroupValue;
 
                 for (i = 0; i <= dtGroup.Rows.Count - 1; i++)
                 {
@@ -175,7 +175,7 @@ namespace SmartMISWebApiService.App_Code
                                     ws.Cells["A" + irow].Style.Font.Bold = true;
                                     ws.Cells["A" + irow].Style.Font.Color.SetColor(Color.Blue);
 
-                                    previousSubGroupValue = dtGroup.Rows[i - 1][sGroupCol].ToString();
+                                    previousGroupValue = dtGroup.Rows[i - 1][sGroupCol].ToString();
                                     currentGroupValue = dtGroup.Rows[i][sGroupCol].ToString();
                                 }
                             }
@@ -183,10 +183,10 @@ namespace SmartMISWebApiService.App_Code
                             {
                                 if (!sGroupCol.Equals("Employee"))
                                 {
-                                    previousSubGroupValue = dtGroup.Rows[i - 1][sGroupCol].ToString();
+                                    previousGroupValue = dtGroup.Rows[i - 1][sGroupCol].ToString();
                                     currentGroupValue = dtGroup.Rows[i][sGroupCol].ToString();
 
-                                    if (!currentGroupValue.Equals(previousSubGroupValue))
+                                    if (!currentGroupValue.Equals(previousGroupValue))
                                     {
                                         irow++;
                                         ws.Cells["A" + irow].Value = sGroupCol + " : " + dtGroup.Rows[i][sGroupCol].ToString();

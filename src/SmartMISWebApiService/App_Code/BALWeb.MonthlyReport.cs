@@ -30,23 +30,23 @@ namespace SmartMISWebApiService.App_Code
 
                 int iRow = 3;
                 int iCol = 0;
-                string[] arrReportCol1 = { "1", "2", "3", "4", "5", "6", "7", "8", "9" };
-                foreach (var ReleaseColumn in PrintColumns)
+                string[] sSingleDigitDays = { "1", "2", "3", "4", "5", "6", "7", "8", "9" };
+                foreach (var sColumn in PrintColumns)
                 {
                     if (iReportIndex == 11 || iReportIndex == 12)
                     {
-                        objworksheet.Cells[iRow, iCol + 1].Value = ReleaseColumn;
+                        objworksheet.Cells[iRow, iCol + 1].Value = sColumn;
                     }
                     else
                     {
-                        if (Array.IndexOf(arrReportCol1, ReleaseColumn.ToString()) >= 0)
-                            objworksheet.Cells[iRow, iCol + 1].Value = "0" + ReleaseColumn;
+                        if (Array.IndexOf(sSingleDigitDays, sColumn) >= 0)
+                            objworksheet.Cells[iRow, iCol + 1].Value = "0" + sColumn;
                         else
-                            objworksheet.Cells[iRow, iCol + 1].Value = ReleaseColumn;
+                            objworksheet.Cells[iRow, iCol + 1].Value = sColumn;
                     }
 
                     objworksheet.Cells[iRow, iCol + 1].Style.Font.Bold = true;
-                    if (ReleaseColumn.ToString().Equals("Sr.No"))
+                    if (sColumn.Equals("Sr.No"))
                     {
                         objworksheet.Cells[iRow, 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
                     }
@@ -88,9 +88,9 @@ namespace SmartMISWebApiService.App_Code
 
                 string sLocation;
                 string sCompany;
-                string sGroup1 = null;
+                string sGroup = null;
                 string sSubGroup = null;
-                string sGroupA = null;
+                string sGroupPrev = null;
                 int iRecord = 0;
 
                 for (int i = 0; i <= dtGroupCol.Rows.Count - 1; i++)
@@ -115,7 +115,7 @@ namespace SmartMISWebApiService.App_Code
                             if (!sGroupCol.Equals("Employee"))
                             {
                                 iRow++;
-                                sGroup1 = dtGroupCol.Rows[i][sGroupCol].ToString();
+                                sGroup = dtGroupCol.Rows[i][sGroupCol].ToString();
                                 objworksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtGroupCol.Rows[i][sGroupCol].ToString();
                                 objworksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                 objworksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Blue);
@@ -155,21 +155,21 @@ namespace SmartMISWebApiService.App_Code
                                 if (!sGroupCol.Equals("Employee"))
                                 {
                                     iRow += 1;
-                                    sGroup1 = dtGroupCol.Rows[i][sGroupCol].ToString();
+                                    sGroup = dtGroupCol.Rows[i][sGroupCol].ToString();
                                     objworksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtGroupCol.Rows[i][sGroupCol].ToString();
                                     objworksheet.Cells["A" + iRow].Style.Font.Bold = true;
                                     objworksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Blue);
-                                    sGroupA = dtGroupCol.Rows[i - 1][sGroupCol].ToString();
-                                    sGroup1 = dtGroupCol.Rows[i][sGroupCol].ToString();
+                                    sGroupPrev = dtGroupCol.Rows[i - 1][sGroupCol].ToString();
+                                    sGroup = dtGroupCol.Rows[i][sGroupCol].ToString();
                                 }
                             }
                             else
                             {
                                 if (!sGroupCol.Equals("Employee"))
                                 {
-                                    sGroupA = dtGroupCol.Rows[i - 1][sGroupCol].ToString();
-                                    sGroup1 = dtGroupCol.Rows[i][sGroupCol].ToString();
-                                    if (!sGroup1.Equals(sGroupA))
+                                    sGroupPrev = dtGroupCol.Rows[i - 1][sGroupCol].ToString();
+                                    sGroup = dtGroupCol.Rows[i][sGroupCol].ToString();
+                                    if (!sGroup.Equals(sGroupPrev))
                                     {
                                         iRow += 1;
                                         objworksheet.Cells["A" + iRow].Value = sGroupCol + " : " + dtGroupCol.Rows[i][sGroupCol].ToString();
@@ -190,7 +190,7 @@ namespace SmartMISWebApiService.App_Code
                             dv.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "'";
                             break;
                         case 2:                            
-                            dv.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "' AND " + sGroupCol + "='" + sGroup1.Replace("'", "''") + "'";                            
+                            dv.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "' AND " + sGroupCol + "='" + sGroup.Replace("'", "''") + "'";                            
                             break;
                         case 3:
                             if (!sSubGroupCol.Equals("Employee"))
@@ -207,7 +207,7 @@ namespace SmartMISWebApiService.App_Code
                             objworksheet.Cells["A" + iRow].Value = sSubGroupCol + " : " + dtGroupCol.Rows[i][sSubGroupCol].ToString();
                             objworksheet.Cells["A" + iRow].Style.Font.Bold = true;
                             objworksheet.Cells["A" + iRow].Style.Font.Color.SetColor(System.Drawing.Color.Maroon);
-                            dv.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "' AND " + sGroupCol + "='" + sGroup1.Replace("'", "''") + "' AND " + sSubGroupCol + "='" + sSubGroup.Replace("'", "''") + "'";
+                            dv.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' AND Company='" + sCompany.Replace("'", "''") + "' AND " + sGroupCol + "='" + sGroup.Replace("'", "''") + "' AND " + sSubGroupCol + "='" + sSubGroup.Replace("'", "''") + "'";
                             break;
                     }
 
@@ -218,13 +218,13 @@ namespace SmartMISWebApiService.App_Code
                         dtDisplayReport = dv.ToTable(false, DisplayColumns);
                         if (iReportIndex == 1 || iReportIndex == 2 || iReportIndex == 4)
                         {
-                            string sRecKey = "";
+                            string sPrevEmpCode = "";
                             int iPunch = 3;
                             int iEndPunch = dtDisplayReport.Columns["PRESENT"].Ordinal;
                             int iSrNoCount = 1;
                             foreach (DataRow dr in dtDisplayReport.Rows)
                             {
-                                if (!sRecKey.Equals(dr["EmpCode"].ToString()))
+                                if (!sPrevEmpCode.Equals(dr["EmpCode"].ToString()))
                                 {
                                     iRow += 1;
                                     iCol = 1;
@@ -272,7 +272,7 @@ namespace SmartMISWebApiService.App_Code
 
                                     }
                                 }
-                                sRecKey = dr["EmpCode"].ToString();
+                                sPrevEmpCode = dr["EmpCode"].ToString();
                             }
                         }
                         else

@@ -33,22 +33,22 @@ namespace SmartMISWebApiService.App_Code
                 ws.Cells[1, 1, 2, 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Left;
 
                 int irow = 3, icol = 0;
-                foreach (string sColumNames in PrintColumns)
+                foreach (string sColumn in PrintColumns)
                 {
                     if (iReportIndex == 1)
                     {
-                        ws.Cells[irow, icol + 1].Value = sColumNames.ToString();
+                        ws.Cells[irow, icol + 1].Value = sColumn;
                         ws.Cells[irow, icol + 1].Style.Font.Bold = true;
                     }
                     else
                     {
-                        if (!sColumNames.ToString().Equals("ROWID"))
+                        if (!sColumn.Equals("ROWID"))
                         {
-                            ws.Cells[irow, icol + 1].Value = sColumNames.ToString();
+                            ws.Cells[irow, icol + 1].Value = sColumn;
                             ws.Cells[irow, icol + 1].Style.Font.Bold = true;
                         }
                     }
-                    if (sColumNames.ToString().Equals("Sr.No"))
+                    if (sColumn.Equals("Sr.No"))
                     {
                         ws.Cells[irow, 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
                     }
@@ -134,7 +134,7 @@ namespace SmartMISWebApiService.App_Code
                             ws.Cells["A" + irow].Style.Font.Color.SetColor(Color.Red);
                         }
 
-                        bool bLocationChanged = false;
+                        bool bNewCompany = false;
                         sCompPrev = dtGroup.Rows[irowcount - 1]["Company"].ToString();
                         sCheckComp = dtGroup.Rows[irowcount]["Company"].ToString();
                         if (!sCheckComp.Equals(sCompPrev) || !sCheckLoc.Equals(sLocPrev))
@@ -143,12 +143,12 @@ namespace SmartMISWebApiService.App_Code
                             ws.Cells["A" + irow].Value = "Company : " + sCheckComp;
                             ws.Cells["A" + irow].Style.Font.Bold = true;
                             ws.Cells["A" + irow].Style.Font.Color.SetColor(Color.Green);
-                            bLocationChanged = true;
+                            bNewCompany = true;
                         }
 
                         if (iGroupFilter != 1)
                         {
-                            if (bLocationChanged)
+                            if (bNewCompany)
                             {
                                 if (!sGroupCol.Equals("Employee"))
                                 {
@@ -219,8 +219,8 @@ namespace SmartMISWebApiService.App_Code
 
                         if (iReportIndex == 1 || iReportIndex == 5 || iReportIndex == 7 || iReportIndex == 6)
                         {
-                            string sCheckEmpCurrent = "";
-                            int iStatusRow = 3;
+                            string sPrevEmpCode = "";
+                            int iFirstCol = 3;
                             int iMaxCol;
                             if (iReportIndex == 1)
                             {
@@ -236,10 +236,10 @@ namespace SmartMISWebApiService.App_Code
                                 iMaxCol--;
                             }
 
-                            int iISR = 1;
+                            int iSrNoCount = 1;
                             foreach (DataRow myrow in myfilteredtable.Rows)
                             {
-                                if (!sCheckEmpCurrent.Equals(myrow["EmpCode"].ToString()))
+                                if (!sPrevEmpCode.Equals(myrow["EmpCode"].ToString()))
                                 {
                                     irow++;
                                     icol = 1;
@@ -247,9 +247,9 @@ namespace SmartMISWebApiService.App_Code
                                     {
                                         if (dc.ColumnName == "SrNo")
                                         {
-                                            ws.Cells[irow, icol].Value = iISR;
+                                            ws.Cells[irow, icol].Value = iSrNoCount;
                                             ws.Cells[irow, 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
-                                            iISR++;
+                                            iSrNoCount++;
 
                                             iRecordCount++;
                                             icol++;
@@ -273,7 +273,7 @@ namespace SmartMISWebApiService.App_Code
                                     irow++;
                                     foreach (DataColumn dc in myfilteredtable.Columns)
                                     {
-                                        if (dc.Ordinal >= iStatusRow && dc.Ordinal <= iMaxCol)
+                                        if (dc.Ordinal >= iFirstCol && dc.Ordinal <= iMaxCol)
                                         {
 
                                             ws.Cells[irow, icol].Value = myrow[dc].ToString();
@@ -283,7 +283,7 @@ namespace SmartMISWebApiService.App_Code
                                         }
                                     }
                                 }
-                                sCheckEmpCurrent = myrow["EmpCode"].ToString();
+                                sPrevEmpCode = myrow["EmpCode"].ToString();
                             }
                         }
                         else
@@ -349,11 +349,11 @@ namespace SmartMISWebApiService.App_Code
                 ws.Cells[1, 1, 2, 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Left;
 
                 int irow = 3, icol = 0;
-                foreach (string sColumNames in PrintColumns)
+                foreach (string sColumn in PrintColumns)
                 {
-                    ws.Cells[irow, icol + 1].Value = sColumNames.ToString();
+                    ws.Cells[irow, icol + 1].Value = sColumn;
                     ws.Cells[irow, icol + 1].Style.Font.Bold = true;
-                    if (sColumNames.ToString().Equals("Sr.No"))
+                    if (sColumn.Equals("Sr.No"))
                     {
                         ws.Cells[irow, 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
                     }
@@ -439,7 +439,7 @@ namespace SmartMISWebApiService.App_Code
                             ws.Cells["A" + irow].Style.Font.Color.SetColor(Color.Red);
                         }
 
-                        bool bLocationChanged = false;
+                        bool bNewCompany = false;
                         sCompPrev = dtGroup.Rows[irowcount - 1]["Company"].ToString();
                         sCheckComp = dtGroup.Rows[irowcount]["Company"].ToString();
                         if (!sCheckComp.Equals(sCompPrev) || !sCheckLoc.Equals(sLocPrev))
@@ -448,12 +448,12 @@ namespace SmartMISWebApiService.App_Code
                             ws.Cells["A" + irow].Value = "Company : " + sCheckComp;
                             ws.Cells["A" + irow].Style.Font.Bold = true;
                             ws.Cells["A" + irow].Style.Font.Color.SetColor(Color.Green);
-                            bLocationChanged = true;
+                            bNewCompany = true;
                         }
 
                         if (iGroupFilter != 1)
                         {
-                            if (bLocationChanged)
+                            if (bNewCompany)
                             {
                                 if (!sGroupCol.Equals("Employee"))
                                 {
@@ -523,14 +523,14 @@ namespace SmartMISWebApiService.App_Code
                         myfilteredtable = myfilter.ToTable(false, DisplayColumns);
                         myfilteredtable.Columns.Add("SrNo", typeof(int)).SetOrdinal(0);
 
-                        string sCheckEmpCurrent = "";
+                        string sPrevEmpCode = "";
                         int iMaxCol;
-                        int iStatusRow = 3;
+                        int iFirstCol = 3;
                         iMaxCol = myfilteredtable.Columns["16"].Ordinal;
-                        int iISR = 1;
+                        int iSrNoCount = 1;
                         foreach (DataRow myrow in myfilteredtable.Rows)
                         {
-                            if (!sCheckEmpCurrent.Equals(myrow["EmpCode"].ToString()))
+                            if (!sPrevEmpCode.Equals(myrow["EmpCode"].ToString()))
                             {
                                 irow++;
                                 icol = 1;
@@ -538,9 +538,9 @@ namespace SmartMISWebApiService.App_Code
                                 {
                                     if (dc.ColumnName == "SrNo")
                                     {
-                                        ws.Cells[irow, icol].Value = iISR;
+                                        ws.Cells[irow, icol].Value = iSrNoCount;
                                         ws.Cells[irow, 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
-                                        iISR++;
+                                        iSrNoCount++;
 
                                         iRecordCount++;
                                         icol++;
@@ -558,14 +558,14 @@ namespace SmartMISWebApiService.App_Code
                                 irow++;
                                 foreach (DataColumn dc in myfilteredtable.Columns)
                                 {
-                                    if (dc.Ordinal >= iStatusRow && dc.Ordinal <= iMaxCol)
+                                    if (dc.Ordinal >= iFirstCol && dc.Ordinal <= iMaxCol)
                                     {
                                         ws.Cells[irow, icol].Value = myrow[dc].ToString();
                                         icol++;
                                     }
                                 }
                             }
-                            sCheckEmpCurrent = myrow["EmpCode"].ToString();
+                            sPrevEmpCode = myrow["EmpCode"].ToString();
 
                         }
 
