@@ -47,14 +47,12 @@ namespace SmartMISWebApiService.App_Code
 
                 int iRow = 3;
                 int iCol = 0;
-                int iFrmMonth = Convert.ToInt32(dtFrom.Month.ToString());
-                int iToMonth = Convert.ToInt32(dtTo.Month.ToString());
                 DateTime dtFromDate = dtFrom;
                 DateTime dtToDate = dtTo;
 
                 //Heading
                 iCol++;
-                int iGroupCol = iCol;
+                int iStartCol = iCol;
                 ws.Cells[iRow + 2, iCol + 1].Value = "SrNo";
                 ws.Cells[iRow + 2, iCol + 2].Value = "Emp code";
                 ws.Cells[iRow + 2, iCol + 3].Value = "Department";
@@ -89,7 +87,7 @@ namespace SmartMISWebApiService.App_Code
                 }
 
                 iRow++;
-                int iShiftCol = iCol;
+                int iLastCol = iCol;
                 //Data
                 DataTable dt = new DataTable();
                 dt = dtReport.DefaultView.ToTable();
@@ -103,7 +101,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     iCnt++; iRow++;
                     sEmpID = drEmp["Empid"].ToString();
-                    iCol = iGroupCol;
+                    iCol = iStartCol;
                     ws.Cells[iRow, iCol + 1].Value = iCnt;
                     ws.Cells[iRow, iCol + 2].Value = drEmp["Empcode"].ToString();
                     ws.Cells[iRow, iCol + 3].Value = drEmp["Department"].ToString();
@@ -132,7 +130,7 @@ namespace SmartMISWebApiService.App_Code
                 iRow++;
                 ws.Cells["A" + iRow.ToString()].Style.Font.Bold = true; ws.Cells["A" + iRow.ToString()].Style.Font.Size = 12;
 
-                int colCnt = iShiftCol; int rowNo = 3; int rows2Print = iRow;
+                int colCnt = iLastCol; int rowNo = 3; int rows2Print = iRow;
                 ws.Cells[rowNo, 1, rows2Print, colCnt].Style.Border.Left.Style = ExcelBorderStyle.Thin;
                 ws.Cells[rowNo, 1, rows2Print, colCnt].Style.Border.Right.Style = ExcelBorderStyle.Thin;
                 ws.Cells[rowNo, 1, rows2Print, colCnt].Style.Border.Top.Style = ExcelBorderStyle.Thin;
@@ -188,14 +186,12 @@ namespace SmartMISWebApiService.App_Code
 
                 int iRow = 3;
                 int iCol = 0;
-                int iFrmMonth = Convert.ToInt32(dtFrom.Month.ToString());
-                int iToMonth = Convert.ToInt32(dtTo.Month.ToString());
                 DateTime dtFromDate = dtFrom;
                 DateTime dtToDate = dtTo;
 
                 //Heading
                 iCol++;
-                int iGroupCol = iCol;
+                int iStartCol = iCol;
                 ws.Cells[iRow + 2, iCol + 1].Value = "SrNo";
                 ws.Cells[iRow + 2, iCol + 2].Value = "Emp code";
                 ws.Cells[iRow + 2, iCol + 3].Value = "Department";
@@ -230,7 +226,7 @@ namespace SmartMISWebApiService.App_Code
                 }
 
                 iRow++;
-                int iShiftCol = iCol;
+                int iLastCol = iCol;
                 //Data
                 DataTable dt = new DataTable();
                 dt = dtReport.DefaultView.ToTable();
@@ -244,7 +240,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     iCnt++; iRow++;
                     sEmpID = drEmp["Empid"].ToString();
-                    iCol = iGroupCol;
+                    iCol = iStartCol;
                     ws.Cells[iRow, iCol + 1].Value = iCnt;
                     ws.Cells[iRow, iCol + 2].Value = drEmp["Empcode"].ToString();
                     ws.Cells[iRow, iCol + 3].Value = drEmp["Department"].ToString();
@@ -273,7 +269,7 @@ namespace SmartMISWebApiService.App_Code
                 iRow++;
                 ws.Cells["A" + iRow.ToString()].Style.Font.Bold = true; ws.Cells["A" + iRow.ToString()].Style.Font.Size = 12;
 
-                int colCnt = iShiftCol; int rowNo = 3; int rows2Print = iRow;
+                int colCnt = iLastCol; int rowNo = 3; int rows2Print = iRow;
                 ws.Cells[rowNo, 1, rows2Print, colCnt].Style.Border.Left.Style = ExcelBorderStyle.Thin;
                 ws.Cells[rowNo, 1, rows2Print, colCnt].Style.Border.Right.Style = ExcelBorderStyle.Thin;
                 ws.Cells[rowNo, 1, rows2Print, colCnt].Style.Border.Top.Style = ExcelBorderStyle.Thin;

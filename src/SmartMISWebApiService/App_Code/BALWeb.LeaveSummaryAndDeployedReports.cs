@@ -35,8 +35,6 @@ namespace SmartMISWebApiService.App_Code
                 int iRowCount = 3;
                 int iColCount = 0;
 
-                int sFirstMonth = Convert.ToInt32(dtFrom.Month.ToString());
-                int sLastMonth = Convert.ToInt32(dtTo.Month.ToString());
                 
                 DateTime ScFromDate = dtFrom;
                 DateTime ScToDate = dtTo;
@@ -121,7 +119,7 @@ namespace SmartMISWebApiService.App_Code
 
                 DataView dv1 = new DataView(dt1);
 
-                string dtfDeptCode = "";
+                string sEmpId = "";
 
                 ScFromDate = dtFrom;
                 ScToDate = dtTo;
@@ -131,7 +129,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     iSrNo = iSrNo + 1;
                     iRowCount = iRowCount + 1;
-                    dtfDeptCode = dt2r["Empid"].ToString();
+                    sEmpId = dt2r["Empid"].ToString();
 
                     iColCount = iSCol;
                     wsSheet1.Cells[iRowCount, iColCount + 1].Value = iSrNo;
@@ -145,7 +143,7 @@ namespace SmartMISWebApiService.App_Code
                     while (ScFromDate < ScToDate)
                     {
 
-                        dv1.RowFilter = "Empid='" + dtfDeptCode.Replace("'", "''")  + "' AND MonthDate='" + ScFromDate.ToString("dd-MMM-yyyy") + "'";
+                        dv1.RowFilter = "Empid='" + sEmpId.Replace("'", "''")  + "' AND MonthDate='" + ScFromDate.ToString("dd-MMM-yyyy") + "'";
 
                         if (dv1.Count > 0)
                         {
@@ -187,13 +185,13 @@ namespace SmartMISWebApiService.App_Code
                 wsSheet1.Cells["A" + iRowCount].Style.Font.Size = 12;
               
 
-                int mCellS = iSCcounts;
-                int sRowC = 3;
-                int eRowC = iRowCount;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Left.Style = ExcelBorderStyle.Thin;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Top.Style = ExcelBorderStyle.Thin;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
+                int iLastCol = iSCcounts;
+                int iFirstRow = 3;
+                int iLastRow = iRowCount;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Left.Style = ExcelBorderStyle.Thin;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Right.Style = ExcelBorderStyle.Thin;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Top.Style = ExcelBorderStyle.Thin;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
 
                 wsSheet1.Cells[wsSheet1.Dimension.Address].AutoFitColumns();
                 wsSheet1.Column(1).Width = 10;
@@ -268,23 +266,23 @@ namespace SmartMISWebApiService.App_Code
                
 
 
-                string dtfLocCode = "";
-                string dtfDeptCode = "";
+                string sPrevLocCode = "";
+                string sPrevDepartment = "";
 
                 int iSrNo = 0;
                 foreach (DataRow dt2r in dt2.Rows)
                 {
-                    if (dtfLocCode != dt2r["Loccode"].ToString())
+                    if (sPrevLocCode != dt2r["Loccode"].ToString())
                     {
                         iSrNo = 0;
                         wsSheet1.Cells["A"+iRowCount].Value = "Location : "+dt2r["Location"].ToString();
                         wsSheet1.Row(iRowCount).Style.Font.Bold = true;
 
                         iRowCount = iRowCount + 1;
-                        dtfDeptCode = "";
+                        sPrevDepartment = "";
                        
                     }
-                    if (dtfDeptCode != dt2r["Department"].ToString())
+                    if (sPrevDepartment != dt2r["Department"].ToString())
                     {
                         iSrNo = 0;
                         wsSheet1.Cells[iRowCount, iColCount + 1].Value = dt2r["Department"].ToString();
@@ -319,8 +317,8 @@ namespace SmartMISWebApiService.App_Code
                     wsSheet1.Cells[iRowCount, iColCount + 8].Value = dt2r["RR"].ToString();
                     wsSheet1.Cells[iRowCount, iColCount + 9].Value = dt2r["ToTal"].ToString();
                     iRowCount = iRowCount + 1;
-                    dtfLocCode = dt2r["Loccode"].ToString();
-                    dtfDeptCode = dt2r["Department"].ToString();
+                    sPrevLocCode = dt2r["Loccode"].ToString();
+                    sPrevDepartment = dt2r["Department"].ToString();
                 }
 
                 iRowCount = iRowCount + 1;
@@ -328,13 +326,13 @@ namespace SmartMISWebApiService.App_Code
                 wsSheet1.Cells["A" + iRowCount].Style.Font.Bold = true;
                 wsSheet1.Cells["A" + iRowCount].Style.Font.Size = 12;
 
-                int mCellS = 9;
-                int sRowC = 3;
-                int eRowC = iRowCount;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Left.Style = ExcelBorderStyle.Thin;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Top.Style = ExcelBorderStyle.Thin;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
+                int iLastCol = 9;
+                int iFirstRow = 3;
+                int iLastRow = iRowCount;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Left.Style = ExcelBorderStyle.Thin;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Right.Style = ExcelBorderStyle.Thin;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Top.Style = ExcelBorderStyle.Thin;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
 
                 wsSheet1.Cells[wsSheet1.Dimension.Address].AutoFitColumns();
                 wsSheet1.Column(1).Width = 20;
@@ -367,15 +365,15 @@ namespace SmartMISWebApiService.App_Code
                 int iRowCount = 3;
                 int iColCount = 0;
 
-                string[] separators ={ "1", "2", "3", "4", "5", "6", "7", "8", "9" };
+                string[] sSingleDigitDays ={ "1", "2", "3", "4", "5", "6", "7", "8", "9" };
                 foreach (var sColumn in PrintColumns)
                 {
-                    if (Array.IndexOf(separators, sColumn.ToString()) < 0)
+                    if (Array.IndexOf(sSingleDigitDays, sColumn) < 0)
                         wsSheet1.Cells[iRowCount, iColCount + 1].Value = sColumn;
                     else
                         wsSheet1.Cells[iRowCount, iColCount + 1].Value = "0"+sColumn;
                     wsSheet1.Cells[iRowCount, iColCount + 1].Style.Font.Bold = true;
-                    if (sColumn.ToString().Equals("Sr.No"))
+                    if (sColumn.Equals("Sr.No"))
                     {
                         wsSheet1.Cells[iRowCount, 1].Style.HorizontalAlignment = ExcelHorizontalAlignment.Center;
                     }
@@ -384,32 +382,28 @@ namespace SmartMISWebApiService.App_Code
                 }
 
                 DataTable dt1 = new DataTable();
-                int icnt1 = 0;
                 dt1 = dtReport.DefaultView.ToTable(true, new string[] { "Location" });
-                icnt1 = 1;
                  iRowCount = iRowCount + 1;
 
-                 string uLocation = null;
-                 string ulLocation = null;
-                 int j = 0;
+                 string sLocation = null;
                 for (int i = 0; i <= dt1.Rows.Count - 1; i++)
                 {
                     if (i == 0)
                     {
-                        uLocation = dt1.Rows[i]["Location"].ToString();
-                        wsSheet1.Cells["A" + iRowCount].Value = "Location : " + uLocation;
+                        sLocation = dt1.Rows[i]["Location"].ToString();
+                        wsSheet1.Cells["A" + iRowCount].Value = "Location : " + sLocation;
                         wsSheet1.Cells["A" + iRowCount].Style.Font.Bold = true;
                         wsSheet1.Cells["A" + iRowCount].Style.Font.Color.SetColor(System.Drawing.Color.Red);
                     }
                     else
                     {
-                        var psLocation = dt1.Rows[i-1]["Location"].ToString();
-                        var plLocation = dt1.Rows[i]["Location"].ToString();
-                        uLocation = plLocation;
-                        if (!plLocation.Equals(psLocation))
+                        var sLocationPrev = dt1.Rows[i-1]["Location"].ToString();
+                        var sLocationCurrent = dt1.Rows[i]["Location"].ToString();
+                        sLocation = sLocationCurrent;
+                        if (!sLocationCurrent.Equals(sLocationPrev))
                         {
                             iRowCount = iRowCount + 2;
-                            wsSheet1.Cells["A" + iRowCount].Value = "Location : " + plLocation;
+                            wsSheet1.Cells["A" + iRowCount].Value = "Location : " + sLocationCurrent;
                             wsSheet1.Cells["A" + iRowCount].Style.Font.Bold = true;
                             wsSheet1.Cells["A" + iRowCount].Style.Font.Color.SetColor(System.Drawing.Color.Red);
                         }
@@ -417,15 +411,14 @@ namespace SmartMISWebApiService.App_Code
                     }
                     iRowCount = iRowCount + 1;
                     DataView dv = new DataView(dtReport);
-                    dv.RowFilter = "Location='" + uLocation.Replace("'", "''") + "' ";
+                    dv.RowFilter = "Location='" + sLocation.Replace("'", "''") + "' ";
                     if (dv.Count > 0)
                     {
 
                         DataTable dtnew = new DataTable();
 
                         dtnew = dv.ToTable(false, DisplayColumns);
-                        string dtfDeptCode = "";
-                        string dtfSection = "";
+                        string sPrevDepartment = "";
                         int iSrNo = 0;
                         foreach (DataRow dr in dtnew.Rows)
                         {
@@ -440,7 +433,7 @@ namespace SmartMISWebApiService.App_Code
                                 }
                                 if (dc.ColumnName == "department")
                                 {
-                                    if (!dtfDeptCode.Equals(dr["Department"].ToString()))
+                                    if (!sPrevDepartment.Equals(dr["Department"].ToString()))
                                     {
                                         if (dr["Department"].ToString() != "XXXX" && dr["Section"].ToString() != "XXXX")
                                         {
@@ -492,8 +485,7 @@ namespace SmartMISWebApiService.App_Code
                                     iColCount = iColCount + 1;
                                 }
                             }
-                            dtfDeptCode = dr["Department"].ToString();
-                            dtfSection = dr["Section"].ToString();
+                            sPrevDepartment = dr["Department"].ToString();
                         }
                     }
 
@@ -502,13 +494,13 @@ namespace SmartMISWebApiService.App_Code
                 iRowCount = iRowCount + 2;
 
               
-                int mCellS = iColCount;
-                int sRowC = 3;
-                int eRowC = iRowCount;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Left.Style = ExcelBorderStyle.Thin;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Right.Style = ExcelBorderStyle.Thin;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Top.Style = ExcelBorderStyle.Thin;
-                wsSheet1.Cells[sRowC, 1, eRowC, mCellS].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
+                int iLastCol = iColCount;
+                int iFirstRow = 3;
+                int iLastRow = iRowCount;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Left.Style = ExcelBorderStyle.Thin;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Right.Style = ExcelBorderStyle.Thin;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Top.Style = ExcelBorderStyle.Thin;
+                wsSheet1.Cells[iFirstRow, 1, iLastRow, iLastCol].Style.Border.Bottom.Style = ExcelBorderStyle.Thin;
 
                 wsSheet1.Cells[wsSheet1.Dimension.Address].AutoFitColumns();
                 wsSheet1.Column(1).Width = 30;
