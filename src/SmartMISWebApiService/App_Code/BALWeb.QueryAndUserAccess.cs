@@ -55,7 +55,7 @@ namespace SmartMISWebApiService.App_Code
             string year = dt.ToString("yyyy");
             int num = dt.Day;
             int lastDigit = num % 10;
-            double w = Math.Floor((double)(num / 10f)) % 10;
+            double w = Math.Floor(num / 10f) % 10;
             if (w == 1)
             {
                 strOrdinalDate = num + "th " + month+ " " + year;
