@@ -98,7 +98,6 @@ namespace SmartMISWebApiService.Controllers
             try
             {
                 string sp = "GetLeaveReason";
-                object[] param = new object[] { obj.userid };
                 DataTable dt = DAL.fnGetDataTable(sp);
                 if (dt.Rows.Count > 0)
                 {
@@ -481,7 +480,6 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
         {
             try
             {
-                bool flag=false;
                 if (obj.MailTo.ToUpper() == "RECOMMEND")
                 {
                     DataTable dt;
@@ -733,7 +731,6 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                         if(obj.LeaveCode!= null && Convert.ToString(obj.LeaveCode).Contains("CO"))
                         {
                             string sp = "Delete_CoAvailEntry";
-                         string   UserId = obj.UserId;
                             object[] param = new object[] { obj.LeaveEntryId, null, null };
                             DAL.IUProcData(sp, param, "@ProceedFlag", "@Message");
 
