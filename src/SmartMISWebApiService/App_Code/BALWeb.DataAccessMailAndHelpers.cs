@@ -53,7 +53,7 @@ namespace SmartMISWebApiService.App_Code
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString();
+                strMsg = ex.Message;
                 throw;
             }
             return nScalarval;
@@ -72,7 +72,7 @@ namespace SmartMISWebApiService.App_Code
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString();
+                strMsg = ex.Message;
                 throw;
             }
             return sScalarval;
@@ -90,7 +90,7 @@ namespace SmartMISWebApiService.App_Code
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString();
+                strMsg = ex.Message;
                 throw;
             }
             return sScalarval;
@@ -109,7 +109,7 @@ namespace SmartMISWebApiService.App_Code
             }
             catch (Exception ex)
             {
-                strMsg = ex.Message.ToString();
+                strMsg = ex.Message;
                 throw;
             }
             return sScalarval;
@@ -219,7 +219,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     tran.Rollback();
                     ErrorNo = Ex.GetHashCode().ToString();
-                    ErrorDesc = Ex.Message.ToString();
+                    ErrorDesc = Ex.Message;
                     EmpID = logData[0].ToString();
                     ModuleName = logData[1].ToString();
                     PageName = logData[2].ToString();
@@ -248,7 +248,7 @@ namespace SmartMISWebApiService.App_Code
             catch (Exception Ex)
             {
                 ErrorNo = Ex.GetHashCode().ToString();
-                ErrorDesc = Ex.Message.ToString();
+                ErrorDesc = Ex.Message;
                 EmpID = logData[0].ToString();
                 ModuleName = logData[1].ToString();
                 PageName = logData[2].ToString();
@@ -278,7 +278,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     tran.Rollback();
                     ErrorNo = Ex.GetHashCode().ToString();
-                    ErrorDesc = Ex.Message.ToString();
+                    ErrorDesc = Ex.Message;
                     EmpID = logData[0].ToString();
                     ModuleName = logData[1].ToString();
                     PageName = logData[2].ToString();
@@ -314,7 +314,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     tran.Rollback();
                     ErrorNo = Ex.GetHashCode().ToString();
-                    ErrorDesc = Ex.Message.ToString();
+                    ErrorDesc = Ex.Message;
                     InsertErrorLog(ErrorNo, ErrorDesc, "", "", "", storedProcName);
                 }
 
@@ -348,7 +348,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     tran.Rollback();
                     ErrorNo = Ex.GetHashCode().ToString();
-                    ErrorDesc = Ex.Message.ToString();
+                    ErrorDesc = Ex.Message;
                     InsertErrorLog(ErrorNo, ErrorDesc, "", "", "", storedProcName);
                 }
                 finally
@@ -371,7 +371,7 @@ namespace SmartMISWebApiService.App_Code
             catch (Exception Ex)
             {
                 ErrorNo = Ex.GetHashCode().ToString();
-                ErrorDesc = Ex.Message.ToString();
+                ErrorDesc = Ex.Message;
                 EmpID = logData[0].ToString();
                 ModuleName = logData[1].ToString();
                 PageName = logData[2].ToString();
@@ -400,7 +400,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     tran.Rollback();
                     ErrorNo = Ex.GetHashCode().ToString();
-                    ErrorDesc = Ex.Message.ToString();
+                    ErrorDesc = Ex.Message;
                     EmpID = logData[0].ToString();
                     ModuleName = logData[1].ToString();
                     PageName = logData[2].ToString();

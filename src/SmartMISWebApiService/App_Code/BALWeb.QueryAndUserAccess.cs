@@ -33,7 +33,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     tx.Rollback();
                     ErrorNo = ex.GetHashCode().ToString();
-                    ErrorDesc = ex.Message.ToString();
+                    ErrorDesc = ex.Message;
                 }
                 finally
                 {

@@ -67,7 +67,7 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Info(ex.Message.ToString());
+                log.Info(ex.Message);
                 return JsonConvert.SerializeObject("Some Error as occured");
 
             }
@@ -131,7 +131,7 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Info(ex.Message.ToString());
+                log.Info(ex.Message);
                 return JsonConvert.SerializeObject("Some Error as occured");
 
             }
@@ -171,7 +171,7 @@ namespace SmartMISWebApiService.Controllers
             catch (Exception ex)
             {
 
-                log.Info(ex.Message.ToString());
+                log.Info(ex.Message);
                 return JsonConvert.SerializeObject("Some Error as occured");
 
             }
@@ -224,7 +224,7 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Info(ex.Message.ToString());
+                log.Info(ex.Message);
                 return JsonConvert.SerializeObject("Some Error as occured");
 
             }
@@ -254,7 +254,7 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Info(ex.Message.ToString());
+                log.Info(ex.Message);
                 return JsonConvert.SerializeObject("Success: Unable to Check the Version code");
             }
         }

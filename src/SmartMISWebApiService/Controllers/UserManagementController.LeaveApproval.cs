@@ -330,8 +330,8 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Error("Error : " + ex.Message.ToString());
-                obj.ErrorReason = ex.Message.ToString();
+                log.Error("Error : " + ex.Message);
+                obj.ErrorReason = ex.Message;
                 return JsonConvert.SerializeObject(obj);
                 
             }
@@ -353,7 +353,7 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Error("Error : " + ex.Message.ToString());
+                log.Error("Error : " + ex.Message);
                 return "";
             }
         }
@@ -632,7 +632,7 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Error("Error : " + ex.Message.ToString());
+                log.Error("Error : " + ex.Message);
                 return ("");
             }
         }
@@ -657,7 +657,7 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Error("Error : " + ex.Message.ToString());
+                log.Error("Error : " + ex.Message);
                 return "NoLeaveEntries";
             }
             return "NoLeaveEntries";
@@ -679,7 +679,7 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Error("Error : " + ex.Message.ToString());
+                log.Error("Error : " + ex.Message);
                 return "";
             }
         }
@@ -718,7 +718,7 @@ namespace SmartMISWebApiService.Controllers
             }
             catch (Exception ex)
             {
-                log.Error("Error : " + ex.Message.ToString());
+                log.Error("Error : " + ex.Message);
                 return "";
             }
 
