@@ -210,7 +210,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     System.Data.Common.DbCommand dbCmd = db.GetStoredProcCommand(storedProcName, paramvalues);
                     dbCmd.CommandTimeout = 0;
-                    db.ExecuteNonQuery(dbCmd);
+                    db.ExecuteNonQuery(dbCmd, tran);
                     strMessage = dbCmd.Parameters["@Message"].Value.ToString();
                     tran.Commit();
                 }
@@ -305,7 +305,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     System.Data.Common.DbCommand dbCmd = db.GetStoredProcCommand(storedProcName, paramvalues);
                     dbCmd.CommandTimeout = 0;
-                    db.ExecuteNonQuery(dbCmd);
+                    db.ExecuteNonQuery(dbCmd, tran);
                     strMessage = (bool)dbCmd.Parameters[sOutParamName1].Value + "-" + dbCmd.Parameters[sOutParamName2].Value.ToString();
                     tran.Commit();
                 }
@@ -339,7 +339,7 @@ namespace SmartMISWebApiService.App_Code
                 {
                     System.Data.Common.DbCommand dbCmd = db.GetStoredProcCommand(storedProcName, paramvalues);
                     dbCmd.CommandTimeout = 0;
-                    db.ExecuteNonQuery(dbCmd);
+                    db.ExecuteNonQuery(dbCmd, tran);
                     strMessage = dbCmd.Parameters[sOutParamName1].Value + "-" + dbCmd.Parameters[sOutParamName2].Value.ToString();
                     tran.Commit();
                 }
@@ -593,7 +593,7 @@ namespace SmartMISWebApiService.App_Code
             DataTable dt1 = fnGetDataTable(strsel);
             if (dt1.Rows.Count > 0)
             {
-                if (dt1.Rows[0]["smtpserver"].ToString() == null) { return; }
+                if (string.IsNullOrEmpty(dt1.Rows[0]["smtpserver"].ToString())) { return; }
                 try
                 {
                     string fromAddress = dt1.Rows[0]["fromemail"].ToString();
@@ -622,7 +622,7 @@ namespace SmartMISWebApiService.App_Code
             DataTable dt1 = fnGetDataTable(strsel);
             if (dt1.Rows.Count > 0)
             {
-                if (dt1.Rows[0]["smtpserver"].ToString() == null) { return; }
+                if (string.IsNullOrEmpty(dt1.Rows[0]["smtpserver"].ToString())) { return; }
                 try
                 {
                     string fromAddress = dt1.Rows[0]["fromemail"].ToString();
