@@ -106,6 +106,20 @@ namespace SmartMIS.Tests
                 Assert.True(Cells(sheet).Length > 4, report.Item1 + " wrote no rows");
                 if (report.Item3[0] == two) Assert.Equal(2, Cells(sheet).Count(c => c == "Company : Acme"));
             }
+            JArray days = Rows();
+            for (int i = 0; i < 2; i++)
+            {
+                days[i]["EmpCode"] = "E1";
+                days[i]["Date"] = "2026-12-0" + (i + 1) + "T00:00:00";
+                days[i]["WorkHrs"] = 8.25 * (i + 1);
+            }
+            string[] dated = { "SrNo", "EmpCode", "EmpName", "Date", "PRESENT" }, hours = { "SrNo", "EmpCode", "EmpName", "WorkHrs" };
+            HttpResponseMessage monthly = site.Page("ExportMonthlyXLReport", new object[] { days, "01-Dec-2026", "31-Dec-2026", "Muster Dates", "Employee", "Employee", dated, dated, 1 });
+            Assert.Contains("filename=\"Muster Dates.xlsx\"", monthly.Content.Headers.GetValues("content-disposition").Single());
+            ExcelWorksheet muster = Workbook(monthly);
+            Assert.Equal(new[] { "01/Dec/2026", "02/Dec/2026" }, new[] { "D7", "D8" }.Select(c => muster.Cells[c].Text));
+            ExcelWorksheet yearly = Workbook(site.Page("ExportYearlyXLReport", new object[] { days, "01-Jan-2026", "31-Dec-2026", "Hours", "Employee", "Employee", hours, hours, 1 }));
+            Assert.Equal("16.50", yearly.Cells["D8"].Text);
             JArray quarter = Rows();
             quarter[0]["MonthDate"] = "01-Feb-2026";
             quarter[1].Replace(((JObject)quarter[0]).DeepClone());
@@ -128,7 +142,7 @@ namespace SmartMIS.Tests
             Assert.Equal(new[] { "1", "E1", "Asha", "P" }, Enumerable.Range(1, 4).Select(c => table.Cells[5, c].Text));
             HttpResponseMessage named = site.Page("ExportXLTablularReport", new object[] { Rows(), "Employees of Mumbai", "Staff", Columns, Columns });
             Assert.Equal("Staff", Workbook(named).Name);
-            Assert.Contains("filename=Staff.xlsx", named.Content.Headers.GetValues("content-disposition").Single());
+            Assert.Contains("filename=\"Staff.xlsx\"", named.Content.Headers.GetValues("content-disposition").Single());
         }
 
         [Fact]
@@ -188,6 +202,12 @@ namespace SmartMIS.Tests
             string mismatch = "The number of parameters does not match number of values for stored procedure.";
             Assert.Equal(new[] { "Disk full", mismatch, mismatch, "Timeout" },
                 site.Sql("SELECT ErrorMessage FROM ErrorLog ORDER BY ErrorLogId").Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
+            // A call that fails after the procedure ran (IULeaveEntry answers no @Message) leaves none of its work.
+            object[] entry = { 1, "2026", 1, "2026-07-01", "2026-07-01", 1, 0, 0, "2026-06-01", "E1", "Trip", "", "", false, null, null };
+            Assert.Equal("", (string)call("IUDProcData", new object[] { "IULeaveEntry", entry, log }, null));
+            Assert.Equal("", (string)call("IUProcData", new object[] { "IULeaveEntry", entry, "@ProceedFlag", "@Message" }, null));
+            Assert.Equal("", (string)call("IUProcData1", new object[] { "IULeaveEntry", entry, "@ProceedFlag", "@Message" }, null));
+            Assert.Equal(2, (int)site.Scalar("SELECT COUNT(*) FROM LeaveEntry"));
             Assert.Equal("True-False-False", (string)call("GetUserAccess", new object[] { "LeaveApplication.aspx", 1 }, null));
             Assert.Equal("false-false-false", (string)call("GetUserAccess", new object[] { "Muster.aspx", 1 }, null));
         }
@@ -209,6 +229,9 @@ namespace SmartMIS.Tests
             Assert.Contains("From: hr@example.com", mails[2].Text);
             site.Sql("DELETE FROM SMTPSettings");
             site.PageResult("AutoEMail", new object[] { "asha@example.com", "Muster", "again" });
+            site.Sql("INSERT INTO SMTPSettings VALUES ('', 'smartmis@example.com', 'smartmis', '')");
+            site.PageResult("AutoEMail", new object[] { "asha@example.com", "Muster", "no server" });
+            site.PageResult("AutoEMailWithAttach", new object[] { "ravi@example.com", "", "Report", "no server", attachment });
             Assert.Equal(3, site.Mails().Count);
         }
 

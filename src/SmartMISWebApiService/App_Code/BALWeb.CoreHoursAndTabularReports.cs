@@ -142,7 +142,7 @@ namespace SmartMISWebApiService.App_Code
 
                 //Write it back to the client
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(pck.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }
@@ -434,7 +434,7 @@ namespace SmartMISWebApiService.App_Code
 
                 //Write it back to the client
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" +  sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" +  sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(pck.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }
@@ -500,7 +500,7 @@ namespace SmartMISWebApiService.App_Code
 
                 //Write it back to the client
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sFileName + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sFileName + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(pck.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }

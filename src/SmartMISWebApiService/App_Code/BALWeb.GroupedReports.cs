@@ -309,7 +309,7 @@ namespace SmartMISWebApiService.App_Code
 
                 //Stream the file to response
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(xlPackage.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }
@@ -584,7 +584,7 @@ namespace SmartMISWebApiService.App_Code
 
                 //Stream the file to response
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(xlPackage.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }

@@ -230,7 +230,7 @@ namespace SmartMISWebApiService.App_Code
                 excelWorksheet.View.FreezePanes(4, 1);
 
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(excelPackage.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }
@@ -495,7 +495,7 @@ namespace SmartMISWebApiService.App_Code
                 excelWorksheet.Column(3).Width = 30;
 
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(excelPackage.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }

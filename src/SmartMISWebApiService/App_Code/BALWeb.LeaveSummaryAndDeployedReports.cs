@@ -198,7 +198,7 @@ namespace SmartMISWebApiService.App_Code
                 wsSheet1.View.FreezePanes(5, 1);
 
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(xls.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }
@@ -339,7 +339,7 @@ namespace SmartMISWebApiService.App_Code
                 wsSheet1.View.FreezePanes(6, 1);
 
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(xls.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }
@@ -508,7 +508,7 @@ namespace SmartMISWebApiService.App_Code
 
                 
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
               
                 HttpContext.Current.Response.BinaryWrite(xls.GetAsByteArray());
                 HttpContext.Current.Response.End();

@@ -245,7 +245,10 @@ namespace SmartMISWebApiService.App_Code
                                             if (!string.IsNullOrEmpty(dr[dc].ToString()))
                                             {
                                                 if (dc.DataType == typeof(System.DateTime))
+                                                {
+                                                    objworksheet.Cells[iRow, iCol].Value = dr[dc];
                                                     objworksheet.Cells[iRow, iCol].Style.Numberformat.Format = "dd/MMM/yyyy";
+                                                }
                                             }
                                             iCol += 1;
                                         }
@@ -265,7 +268,10 @@ namespace SmartMISWebApiService.App_Code
                                             if (!string.IsNullOrEmpty(dr[dc].ToString()))
                                             {
                                                 if (dc.DataType == typeof(System.DateTime))
+                                                {
+                                                    objworksheet.Cells[iRow, iCol].Value = dr[dc];
                                                     objworksheet.Cells[iRow, iCol].Style.Numberformat.Format = "dd/MMM/yyyy";
+                                                }
                                             }
                                             iCol += 1;
                                         }
@@ -324,7 +330,7 @@ namespace SmartMISWebApiService.App_Code
                 objworksheet.View.FreezePanes(4, 1);
                 
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(objexcelpackage.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }

@@ -276,7 +276,7 @@ namespace SmartMISWebApiService.App_Code
                                         if (dc.Ordinal >= iFirstCol && dc.Ordinal <= iMaxCol)
                                         {
 
-                                            ws.Cells[irow, icol].Value = myrow[dc].ToString();
+                                            ws.Cells[irow, icol].Value = myrow[dc];
                                             ws.Cells[irow, icol].Style.Numberformat.Format = "#,##0.00";
                                             icol++;
 
@@ -325,7 +325,7 @@ namespace SmartMISWebApiService.App_Code
                 ws.View.FreezePanes(4, 1);
 
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(ep.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }
@@ -582,7 +582,7 @@ namespace SmartMISWebApiService.App_Code
                 ws.View.FreezePanes(4, 1);
 
                 HttpContext.Current.Response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
-                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=" + sReportTitle + ".xlsx");
+                HttpContext.Current.Response.AddHeader("content-disposition", "attachment;  filename=\"" + sReportTitle + ".xlsx\"");
                 HttpContext.Current.Response.BinaryWrite(ep.GetAsByteArray());
                 HttpContext.Current.Response.End();
             }
