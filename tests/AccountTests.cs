@@ -73,6 +73,7 @@ namespace SmartMIS.Tests
             Assert.Equal("SmartMIS App : One Time Password Verification", mail.Subject);
             Assert.Contains("Dear Asha,", mail.Text);
             Assert.Contains("<b>4821</b>", mail.Text);
+            Assert.Equal(0, site.OpenTemplates());
             Assert.Equal("Success : Thank you for registering your device", site.Post("RegisterMobileVerifyOTP", new { Email = "asha@example.com" }));
         }
 

@@ -72,6 +72,7 @@ namespace SmartMIS.Tests
             Assert.Contains("Dear Mr. Ravi,", mail.Text);
             Assert.Contains("E1 : Asha has applied for CL from 08/06/" + y + " to 09/06/" + y + " (2.0 day(s))", mail.Text);
             Assert.Contains("LFMVRHA.aspx?u=E2&l=1>", mail.Text);
+            Assert.Equal(0, site.OpenTemplates());
         }
 
         [Fact]
@@ -98,6 +99,7 @@ namespace SmartMIS.Tests
             Mail admin = site.Mails().Single(m => m.To == "meera@example.com");
             Assert.Contains("Dear Ms. Meera,", admin.Text);
             Assert.Contains("E3 : Kiran has applied for LWP", admin.Text);
+            Assert.Equal(0, site.OpenTemplates());
             site.Sql("UPDATE LeaveFlow SET Forward = 0 WHERE LeaveFlowDesc = 'Recommend'");
             Assert.Equal("True-HOD", Apply("1", "2", "-06-10", "-06-10", "1"));
         }
@@ -130,6 +132,7 @@ namespace SmartMIS.Tests
             Mail mail = site.Mails().Single();
             Assert.Equal("Leave Cancel Request", mail.Subject);
             Assert.Contains("E1 : Asha asks to cancel the Sanctioned CL from 08/06/" + y + " to 09/06/" + y, mail.Text);
+            Assert.Equal(0, site.OpenTemplates());
             Apply("1", "2", "-07-08", "-07-08", "1");
             Assert.Equal("Successfully Removed", site.Post("LeaveEntry_CancelLeaveRequest", new { LeaveEntryId = "2", UserId = "1", Status = "Pending", LeaveCode = "LWP" }));
             Assert.Equal(1, (int)site.Scalar("SELECT COUNT(*) FROM LeaveEntry"));
@@ -145,6 +148,7 @@ namespace SmartMIS.Tests
         {
             Apply("1", "1", "-06-08", "-06-09", "2");
             Assert.Equal("E1", (string)site.PostArray("LeaveApprovalREC_GetRA1PendingLeaveApproval", new { empid = "2" }).Single()["Empcode"]);
+            Assert.Equal("E1", (string)site.PostArray("LeaveApprovalREC_GetRA1PendingLeaveApproval", new { userid = "4", usertype = "ADMIN" }).Single()["Empcode"]);
             Assert.Equal("Try again Later !!!", (string)Recommend("Sanction", null, "3")["ErrorReason"]);
             Assert.Equal(false, site.Scalar("SELECT Recommend FROM LeaveEntry"));
             Assert.Equal("Leave Application Forwarded E1 ", (string)Recommend("Sanction")["ErrorReason"]);
@@ -153,6 +157,10 @@ namespace SmartMIS.Tests
             Mail mail = site.Mails().Single();
             Assert.Equal("kiran@example.com", mail.To);
             Assert.Contains("LFMVRHA.aspx?u=E3&l=1>", mail.Text);
+            Assert.Equal(0, site.OpenTemplates());
+            site.Sql("UPDATE LeaveEntry SET Recommend = 0 UPDATE Employee SET HODId = NULL WHERE Empid = 1");
+            Assert.Equal("Leave Application Forwarded E1 ", (string)Recommend("Sanction")["ErrorReason"]);
+            Assert.Single(site.Mails());
         }
 
         [Fact]
@@ -165,6 +173,7 @@ namespace SmartMIS.Tests
             Mail mail = site.Mails().Single();
             Assert.Equal("asha@example.com", mail.To);
             Assert.Contains("Your application for CL from 08/06/" + y + " to 09/06/" + y + " (2.0 day(s)) is Approved.", mail.Text);
+            Assert.Equal(0, site.OpenTemplates());
             Assert.Equal("Try again Later !!!", (string)Recommend("Sanction")["ErrorReason"]);
             Assert.Single(site.Mails());
         }
@@ -178,6 +187,10 @@ namespace SmartMIS.Tests
             Assert.Equal("Rejected Status sent !!!", (string)Recommend("Reject", "Project deadline")["ErrorReason"]);
             Assert.Equal(new object[] { "R", true, "Project deadline" }, site.Sql("SELECT [Status], RejRecommend, RejRecommendReason FROM LeaveEntry").Rows[0].ItemArray);
             Assert.Equal("Leave Application Rejected", site.Mails().Single().Subject);
+            Assert.Equal(0, site.OpenTemplates());
+            site.Sql("UPDATE LeaveEntry SET [Status] = 'P' DELETE FROM LeaveFlow WHERE LeaveFlowDesc = 'Entry'");
+            Assert.Equal("Rejected Status sent !!!", (string)Recommend("Reject", "Project deadline")["ErrorReason"]);
+            Assert.Equal("R", Status(1));
             site.Sql("UPDATE LeaveFlow SET Forward = 0, Sanction = 0");
             Assert.Equal("Please Check the LeaveFlow Settings for Location of Employee E1 ", (string)Recommend("Sanction")["ErrorReason"]);
             Assert.Equal("Please Check the LeaveFlow Settings for Location of Employee E1 ", (string)Recommend("Reject", "No")["ErrorReason"]);
@@ -194,14 +207,15 @@ namespace SmartMIS.Tests
             Apply("1", "1", "-06-08", "-06-09", "2");
             Assert.Equal("E1", (string)site.PostArray("HODLeaveApproval_GetLeaveHOD", new { empid = "3" }).Single()["Empcode"]);
             Apply("2", "2", "-06-10", "-06-10", "1", "E2");
-            Assert.Equal("", site.Post("HODApproveRejectLeave", new { LeaveEntryId = "1", empid = "1", Command = "Sanction", UserId = "2" }));
-            Assert.Equal("", site.Post("HODApproveRejectLeave", new { LeaveEntryId = "2", empid = "1", Command = "Sanction", UserId = "3" }));
+            Assert.Equal("Try again Later !!!", site.Post("HODApproveRejectLeave", new { LeaveEntryId = "1", empid = "1", Command = "Sanction", UserId = "2" }));
+            Assert.Equal("Try again Later !!!", site.Post("HODApproveRejectLeave", new { LeaveEntryId = "2", empid = "1", Command = "Sanction", UserId = "3" }));
             Assert.Equal(new[] { "P", "P" }, site.Sql("SELECT [Status] FROM LeaveEntry").Rows.Cast<System.Data.DataRow>().Select(r => (string)r[0]));
             site.Sql("DELETE FROM LeaveEntry WHERE LeaveEntryId = 2");
             Assert.Equal("Leave Application Approved ", Hod("Sanction"));
             Assert.Equal(new object[] { "S", "RA2", 3 }, site.Sql("SELECT [Status], SanctionLevel, SanctionBy FROM LeaveEntry").Rows[0].ItemArray);
             Assert.Equal("", site.Post("HODLeaveApproval_GetLeaveHOD", new { empid = "3" }));
             Assert.Equal("asha@example.com", site.Mails().Single().To);
+            Assert.Equal(0, site.OpenTemplates());
             Assert.Equal("Leave Application is not pending", Hod("Sanction"));
             site.Sql("UPDATE LeaveFlow SET Forward = 0, Sanction = 0 WHERE LeaveFlowDesc = 'HOD'");
             Assert.Equal("Please Check the LeaveFlow Settings for Location of Employee E1 ", Hod("Sanction"));
@@ -217,6 +231,7 @@ namespace SmartMIS.Tests
             Mail mail = site.Mails().Single();
             Assert.Equal("meera@example.com", mail.To);
             Assert.Contains("LFMVRHA.aspx?u=E5&l=1>", mail.Text);
+            Assert.Equal(0, site.OpenTemplates());
         }
 
         [Fact]
@@ -227,6 +242,7 @@ namespace SmartMIS.Tests
             Assert.Equal("Leave Application Rejected", Hod("Reject", "Audit week"));
             Assert.Equal(new object[] { "R", true, "Audit week" }, site.Sql("SELECT [Status], RejHOD, RejHODReason FROM LeaveEntry").Rows[0].ItemArray);
             Assert.Contains("is Rejected.", site.Mails().Single().Text);
+            Assert.Equal(0, site.OpenTemplates());
         }
 
         [Fact]

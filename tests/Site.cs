@@ -157,5 +157,22 @@ INSERT INTO SMTPSettings VALUES ('" + MailHost + "', 'smartmis@example.com', 'sm
         }
 
         public string MailReport(string name) { return Path.Combine(Root, "MailReports", name); }
+
+        // How many mail templates (Masters/) the site's process holds open.
+        public int OpenTemplates()
+        {
+            string pid = Run("pgrep", "-f -- --applications=/:" + Root).Trim();
+            return Run("find", "/proc/" + pid + "/fd -lname " + Root + "/Masters/*").Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
+        }
+
+        static string Run(string file, string arguments)
+        {
+            using (Process run = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true }))
+            {
+                string output = run.StandardOutput.ReadToEnd();
+                run.WaitForExit();
+                return output;
+            }
+        }
     }
 }

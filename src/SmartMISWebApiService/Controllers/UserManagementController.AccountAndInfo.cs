@@ -103,8 +103,7 @@ namespace SmartMISWebApiService.Controllers
                             string sEmpName = dtt.Rows[0]["Name"].ToString();
                             string sEmpCode = Convert.ToString(dtt.Rows[0]["EmpCode"]);
 
-                            StreamReader copyMailstreamForEmp = new StreamReader(HttpContext.Current.Server.MapPath(@"~/Masters/MobileAppOTP.html"));
-                            string ReadMailBodyforEmp = copyMailstreamForEmp.ReadToEnd();
+                            string ReadMailBodyforEmp = File.ReadAllText(HttpContext.Current.Server.MapPath(@"~/Masters/MobileAppOTP.html"));
                             string updateMailBodyforEmp = "";
                             updateMailBodyforEmp = ReadMailBodyforEmp;
 

@@ -508,8 +508,7 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                     string Email = dtR.Rows[0]["Email"].ToString();
 
                     // text body
-                    StreamReader reader = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/RecommendMailApproval.html"));
-                    string readFile = reader.ReadToEnd();
+                    string readFile = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/RecommendMailApproval.html"));
                     string myString;
                     myString = readFile;
                     if (Prefix == "NA")
@@ -564,8 +563,7 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                         string Email = dtHOD.Rows[0]["Email"].ToString();
 
                         // text body
-                        StreamReader reader = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/HODMailApproval.html"));
-                        string readFile = reader.ReadToEnd();
+                        string readFile = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/HODMailApproval.html"));
                         string myString;
                         myString = readFile;
                         if (Prefix == "NA")
@@ -628,8 +626,7 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                             string Email = dtr["Email"].ToString();
 
                             // text body
-                            StreamReader reader = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/AdminMailApproval.html"));
-                            string readFile = reader.ReadToEnd();
+                            string readFile = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/AdminMailApproval.html"));
                             string myString;
                             myString = readFile;
                             if (Prefix == "NA")
@@ -704,8 +701,7 @@ Convert.ToInt32(obj.HalfDay1), Convert.ToInt32(obj.HalfDay2), Convert.ToString(o
                         string HREmailId = Convert.ToString(obj.HREmailId);
 
                         // text body
-                        StreamReader reader = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/MailTemplates/LeaveCancelRequest.html"));
-                        string readFile = reader.ReadToEnd();
+                        string readFile = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/MailTemplates/LeaveCancelRequest.html"));
                         string myString = "";
                         myString = readFile;
 

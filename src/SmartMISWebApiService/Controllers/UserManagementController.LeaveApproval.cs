@@ -23,11 +23,11 @@ namespace SmartMISWebApiService.Controllers
                 DataTable dtEmployees;
                 string strSql;
 
-                string EmpType = "";
+                string EmpType = Convert.ToString(obj.usertype ?? string.Empty).ToUpper();
 
                 if (EmpType == "ADMIN")
                 {
-                    strSql = @"select le.LeaveEntryId,le.EmpId ,E.Empcode,E.Name,L.LeaveCode ,LE.AppDate ,LE.FromDate,LE.ToDate,LE.[Days],Le.Reason from LeaveEntry LE inner join employee E  on LE.EmpId =E.Empid  inner join Leave L on l.Leaveid =le.LeaveId inner join SubUserManagement s on e.locid=s.locid  where  s.userid =obj.userid  and LE.[Status]  ='P' and LE.Recommend=0 Order by LE.AppDate desc";
+                    strSql = @"select le.LeaveEntryId,le.EmpId ,E.Empcode,E.Name,L.LeaveCode ,LE.AppDate ,LE.FromDate,LE.ToDate,LE.[Days],Le.Reason from LeaveEntry LE inner join employee E  on LE.EmpId =E.Empid  inner join Leave L on l.Leaveid =le.LeaveId inner join SubUserManagement s on e.locid=s.locid  where  s.userid =" + Convert.ToInt32(obj.userid) + "  and LE.[Status]  ='P' and LE.Recommend=0 Order by LE.AppDate desc";
                 }
                 else
                 {
@@ -105,7 +105,7 @@ namespace SmartMISWebApiService.Controllers
 
                                             // Now Send Mail to HOD
                                             DataTable dtHODname;
-                                            string strHODName = "select E.[name] as EmpName,E1.Empcode as HODCode,E1.Name,E1.EMail,E1.Prefix from employee E join employee E1 on E.HODid =E1.empid where E.Empid  =" + empKey + "";
+                                            string strHODName = "select E.[name] as EmpName,E1.Empcode as HODCode,E1.Name,E1.EMail,E1.Prefix from employee E left join employee E1 on E.HODid =E1.empid where E.Empid  =" + empKey + "";
                                             dtHODname = DAL.fnGetDataTable(strHODName);
                                             string EmpName = dtHODname.Rows[0]["EmpName"].ToString();
                                             string HODCode = dtHODname.Rows[0]["HODCode"].ToString();
@@ -113,8 +113,7 @@ namespace SmartMISWebApiService.Controllers
                                             string HODName = dtHODname.Rows[0]["Name"].ToString();
                                             string HODEmail = dtHODname.Rows[0]["Email"].ToString();
 
-                                            StreamReader str1 = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/HODMailApproval.html"));
-                                            string mailbody = str1.ReadToEnd();
+                                            string mailbody = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/HODMailApproval.html"));
                                             string EmpMailBody = "";
 
                                             EmpMailBody = mailbody;
@@ -207,8 +206,7 @@ namespace SmartMISWebApiService.Controllers
                                                 string EmpName = dtEmpname.Rows[0]["Name"].ToString();
                                                 string EmpEmail = dtEmpname.Rows[0]["Email"].ToString();
 
-                                                StreamReader str1 = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/EmpLeaveSanctionMail.html"));
-                                                string mailbody = str1.ReadToEnd();
+                                                string mailbody = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/EmpLeaveSanctionMail.html"));
                                                 string EmpMailBody = "";
 
                                                 EmpMailBody = mailbody;
@@ -293,8 +291,7 @@ namespace SmartMISWebApiService.Controllers
                                         string EmpName = dtEmpname.Rows[0]["Name"].ToString();
                                         string EmpEmail = dtEmpname.Rows[0]["Email"].ToString();
 
-                                        StreamReader str1 = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/EmpLeaveSanctionMail.html"));
-                                        string mailbody = str1.ReadToEnd();
+                                        string mailbody = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/EmpLeaveSanctionMail.html"));
                                         string EmpMailBody = "";
 
                                         EmpMailBody = mailbody;
@@ -314,10 +311,10 @@ namespace SmartMISWebApiService.Controllers
 
                                         if (!string.IsNullOrEmpty(EmpEmail)) DAL.AutoEMail(EmpEmail, "Leave Application Rejected", body2);
                                     }
-
-                                    obj.ErrorReason = "Rejected Status sent !!!";
-                                    return JsonConvert.SerializeObject(obj);
                                 }
+
+                                obj.ErrorReason = flag == 1 ? "Rejected Status sent !!!" : "Try again Later !!!";
+                                return JsonConvert.SerializeObject(obj);
                             }
 
                         }
@@ -363,7 +360,7 @@ namespace SmartMISWebApiService.Controllers
         {
             try
             {
-                string returnValue = "";
+                string returnValue = "Try again Later !!!";
                 int leaveEntryKey;
                 int.TryParse(obj.LeaveEntryId, out leaveEntryKey);
                 string LeaveEntryId = leaveEntryKey.ToString();
@@ -426,8 +423,7 @@ namespace SmartMISWebApiService.Controllers
                                                 string AdminName = dr["Name"].ToString();
                                                 string AdminEmail = dr["Email"].ToString();
 
-                                                StreamReader str1 = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/AdminMailApproval.html"));
-                                                string mailbody = str1.ReadToEnd();
+                                                string mailbody = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/AdminMailApproval.html"));
                                                 string AdminMailBody = "";
 
                                                 AdminMailBody = mailbody;
@@ -521,8 +517,7 @@ namespace SmartMISWebApiService.Controllers
                                                 string EmpName = dtEmpname.Rows[0]["Name"].ToString();
                                                 string EmpEmail = dtEmpname.Rows[0]["Email"].ToString();
 
-                                                StreamReader str1 = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/EmpLeaveSanctionMail.html"));
-                                                string mailbody = str1.ReadToEnd();
+                                                string mailbody = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/EmpLeaveSanctionMail.html"));
                                                 string EmpMailBody = "";
 
                                                 EmpMailBody = mailbody;
@@ -598,8 +593,7 @@ namespace SmartMISWebApiService.Controllers
                                         string EmpName = dtEmpname.Rows[0]["Name"].ToString();
                                         string EmpEmail = dtEmpname.Rows[0]["Email"].ToString();
 
-                                        StreamReader str1 = new StreamReader(HttpContext.Current.Server.MapPath("~/Masters/EmpLeaveSanctionMail.html"));
-                                        string mailbody = str1.ReadToEnd();
+                                        string mailbody = File.ReadAllText(HttpContext.Current.Server.MapPath("~/Masters/EmpLeaveSanctionMail.html"));
                                         string EmpMailBody = "";
 
                                         EmpMailBody = mailbody;
